@@ -1,0 +1,40 @@
+using System.Data.SqlServerCe;
+using System.Linq;
+using Telratro.Core.Business;
+using Telratro.Core.Data;
+
+namespace Telratro.Data
+{
+	public class CrmNotificationRepository : RepositoryBase<CrmNotification>, ICrmNotificationRepository
+	{
+		public CrmNotificationRepository(SqlCeConnection connection)
+			: base(connection)
+		{
+		}
+
+		public CrmNotification GetById(int id)
+		{
+			return Query(Queries.CrmNotificationRepository_GetById, new { Id = id }).SingleOrDefault();
+		}
+
+		public void Add(CrmNotification notification)
+		{
+			using (var transaction = BeginTransaction())
+			{
+				// Deleting first makes Add act as an upsert keyed on Id, so re-adding an existing
+				// notification replaces it instead of failing.
+				Execute(Queries.CrmNotificationRepository_Delete, new { Id = notification.Id }, transaction);
+				Execute(Queries.CrmNotificationRepository_Insert, notification, transaction);
+
+				// Immediate commit flushes to disk now rather than leaving the write to the
+				// engine's deferred flush.
+				transaction.Commit(CommitMode.Immediate);
+			}
+		}
+
+		public void Clear()
+		{
+			Execute(Queries.CrmNotificationRepository_Clear);
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using System.Dynamic;
+using System.Xml.Serialization;
+using Telratro.Core.Business.Configuration;
+using Telratro.Utils;
+
+namespace Telratro.Core.Business.DataRecovery
+{
+    public class MissingItems
+    {
+        /// <summary>
+        /// Null until assigned, because the constructor leaves it unset; check before enumerating.
+        /// </summary>
+        public List<MissingItem> Items { get; set; }
+
+        public MissingItems()
+        {
+
+        }
+    }
+}

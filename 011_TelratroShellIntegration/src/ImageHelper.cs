@@ -1,0 +1,34 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+
+namespace Telratro.ShellIntegration
+{
+	class ImageHelper
+	{
+		/// <summary>
+		/// Returns an HBITMAP that the caller must free with DeleteObject. It is Zero below OS
+		/// major version 6 or on any failure. The colour of the top-left pixel becomes transparent.
+		/// </summary>
+		public static IntPtr GetShellImageFromBitmap(Bitmap img)
+		{
+			try
+			{
+				if (Environment.OSVersion.Version.Major >= 6)
+				{
+					var rect = new Rectangle(0, 0, img.Width, img.Height);
+					var newbmp = img.Clone(rect, PixelFormat.Format32bppPArgb);
+					newbmp.MakeTransparent(newbmp.GetPixel(0, 0));
+					var result = newbmp.GetHbitmap(newbmp.GetPixel(0, 0));
+					newbmp.Dispose();
+					return result;
+				}
+			}
+			catch
+			{
+				// Fail silently
+			}
+			return IntPtr.Zero;
+		}
+	}
+}
