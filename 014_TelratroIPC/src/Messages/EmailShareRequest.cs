@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+namespace Telratro.IPC.Messages
+{
+    [Serializable]
+    public class EmailShareRequest
+    {
+        public EmailShareRequest(IList<string> files)
+        {
+            Files = files;
+        }
+
+        public IList<string> Files { get; }
+    }
+}

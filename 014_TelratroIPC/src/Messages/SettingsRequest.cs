@@ -1,0 +1,9 @@
+using System;
+
+namespace Telratro.IPC.Messages
+{
+    [Serializable]
+    public class SettingsRequest
+    {
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using Telratro.IPC;
+using Telratro.IPC.Messages;
+using Xunit;
+
+namespace Telratro.Tests
+{
+    /// <summary>
+    /// Tests that use the user's pipe share this collection, so they never run side by side.
+    /// </summary>
+    [Collection("Ipc")]
+    public class IpcTests
+    {
+        [Fact]
+        public void ShellRequestGetsTheAppsConcreteResponse()
+        {
+            var server = new IpcServer();
+            object received = null;
+            var stopped = false;
+            server.RequestReceived += (s, e) =>
+            {
+                received = e.Request;
+                e.Response = new AvailableMenuItemsResponse(AvailableMenuItems.CreateAccessLink | AvailableMenuItems.AddToTelratro);
+                e.Handled = true;
+            };
+            server.ListenerStopped += (s, e) => stopped = true;
+            server.Start();
+            try
+            {
+                Assert.True(IpcClient.Instance.TrySendRequest(new AvailableMenuItemsRequest(new[] { "/x/a.txt" }), out AvailableMenuItemsResponse response));
+                Assert.Equal(new[] { "/x/a.txt" }, Assert.IsType<AvailableMenuItemsRequest>(received).Files);
+                // The app's flag names and the shell's are the same values.
+                Assert.Equal(AvailableMenuItems.ShowShareLinkButton | AvailableMenuItems.ShowAddItemsButton, response.AvailableMenuItems);
+                Assert.False(response.AvailableMenuItems.HasFlag(AvailableMenuItems.ShowShareByEmailButton));
+            }
+            finally
+            {
+                server.Stop();
+            }
+            Assert.True(stopped);
+        }
+
+        [Fact]
+        public void NoAnswerWithoutAppOrWhenUnhandled()
+        {
+            Assert.False(IpcClient.Instance.TrySendRequest(new SettingsRequest(), out SettingsResponse response));
+            Assert.Null(response);
+
+            var server = new IpcServer();
+            server.RequestReceived += (s, e) => e.Response = new SettingsResponse("P", "/sync", null, 1);
+            server.Start();
+            try
+            {
+                Assert.False(IpcClient.Instance.TrySendRequest(new SettingsRequest(), out response));
+                Assert.Null(response);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
