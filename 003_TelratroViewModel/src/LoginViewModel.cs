@@ -13,7 +13,7 @@ using Telratro.Core.Business;
 using Telratro.Core.Communication;
 using Telratro.Core.Exceptions;
 using Telratro.Core.Messages;
-using Telratro.Core.Services;
+using static Telratro.Core.Services;
 using Telratro.Localization;
 using Telratro.Utils;
 using Telratro.Utils.Text;

@@ -4,7 +4,7 @@ using sb = Telratro.Localization;
 using Telratro.Core.Business;
 using Telratro.Core.Exceptions;
 using Telratro.Core.FileSystem;
-using Telratro.Core.Services;
+using static Telratro.Core.Services;
 using Telratro.Utils;
 using Telratro.Utils.IO;
 using Telratro.Utils.Text;

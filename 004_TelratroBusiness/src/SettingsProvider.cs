@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 using log4net;
 using Telratro.Core;
 using Telratro.Core.FileSystem;
-using Telratro.Core.Services;
+using static Telratro.Core.Services;
 using Telratro.Utils;
 using Environment = System.Environment;
 using LongPath = Pri.LongPath;

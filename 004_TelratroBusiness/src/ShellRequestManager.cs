@@ -10,7 +10,7 @@ using Telratro.Core;
 using Telratro.Core.Business;
 using Telratro.Core.Data;
 using Telratro.Core.Messages;
-using Telratro.Core.Services;
+using static Telratro.Core.Services;
 using Telratro.IPC;
 using Telratro.IPC.Messages;
 using Telratro.Localization;

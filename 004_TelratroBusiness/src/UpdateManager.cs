@@ -8,7 +8,7 @@ using Telratro.Core.Business;
 using Telratro.Core.Exceptions;
 using Telratro.Core.FileSystem;
 using Telratro.Core.Messages;
-using Telratro.Core.Services;
+using static Telratro.Core.Services;
 using Telratro.Utils;
 using Telratro.Utils.Threading;
 

@@ -8,7 +8,7 @@ using Telratro.Core.Business;
 using Telratro.Core.Data;
 using Telratro.Core.Exceptions;
 using Telratro.Core.FileSystem;
-using Telratro.Core.Services;
+using static Telratro.Core.Services;
 using Telratro.Localization;
 using Telratro.Utils;
 using Telratro.Utils.Collections;

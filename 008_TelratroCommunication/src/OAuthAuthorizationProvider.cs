@@ -2,7 +2,7 @@ using log4net;
 using Telratro.Core;
 using Telratro.Core.Communication;
 using Telratro.Core.Exceptions;
-using Telratro.Core.Services;
+using static Telratro.Core.Services;
 using Telratro.Utils;
 using Telratro.Utils.Net;
 using System;

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Telratro.Core;
 using Telratro.Core.Communication;
 using Telratro.Core.Exceptions;
-using Telratro.Core.Services;
+using static Telratro.Core.Services;
 using Telratro.Utils;
 using Telratro.Utils.Collections;
 using Telratro.Utils.Net;

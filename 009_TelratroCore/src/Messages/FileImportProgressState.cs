@@ -7,6 +7,11 @@ namespace Telratro.Core.Messages
     {
         Scanning,
         Copying,
-        Complete
+        Complete,
+
+        // The UI's names: an import is Active from its first message (Scanning) and Ended with
+        // its last one (Complete).
+        Active = Scanning,
+        Ended = Complete
     }
 }

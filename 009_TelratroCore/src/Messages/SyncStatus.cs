@@ -10,6 +10,13 @@ namespace Telratro.Core.Messages
 		Analyzing,
 		Transferring,
 		Suspended,
-		Error
+		Error,
+
+		// The sync engine and the UI name the states above differently; a name here shares the
+		// value of the state it stands for.
+		Idle = Ready,
+		Finished = Ready,
+		Synchronizing = Transferring,
+		Stopped = Suspended
 	}
 }

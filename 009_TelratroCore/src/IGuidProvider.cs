@@ -1,0 +1,9 @@
+using System;
+
+namespace Telratro.Core
+{
+	public interface IGuidProvider
+	{
+		Guid CreateGuid();
+	}
+}

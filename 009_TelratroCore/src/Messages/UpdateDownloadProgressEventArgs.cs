@@ -1,0 +1,11 @@
+using System;
+
+namespace Telratro.Core.Messages
+{
+	/// <summary>
+	/// An update download started or ended (see IUpdateManager.IsDownloading).
+	/// </summary>
+	public class UpdateDownloadProgressEventArgs : EventArgs
+	{
+	}
+}
