@@ -110,7 +110,7 @@ namespace Telratro.FileSystem
             {
                 // Note: This will fail if some other process (e.g. a virus scanner) has the file
                 // open with FileShare.None.
-                Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
+                Marshal.ThrowExceptionForHR(GetHRForLastWin32Error());
             }
         }
 
@@ -126,10 +126,20 @@ namespace Telratro.FileSystem
             // A return of 0 means failure. A nonzero return is the length of the result.
             if (GetLongPathName(fileName, b, b.Capacity) == 0)
             {
-                Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
+                Marshal.ThrowExceptionForHR(GetHRForLastWin32Error());
             }
 
             return b.ToString();
+        }
+
+        /// <summary>
+        /// The HRESULT of the last Win32 error, as Marshal.GetHRForLastWin32Error gives it; Mono
+        /// does not implement that one.
+        /// </summary>
+        private static int GetHRForLastWin32Error()
+        {
+            var error = Marshal.GetLastWin32Error();
+            return error <= 0 ? error : unchecked((int)(0x80070000 | (uint)(error & 0xFFFF)));
         }
 
         /// <summary>
