@@ -6,8 +6,14 @@ using Xunit;
 namespace Telratro.Tests
 {
     /// <summary>
-    /// Tests that use the user's pipe share this collection, so they never run side by side.
+    /// Tests that use the user's pipe share this collection. It runs alone: the client's short
+    /// timeout is meant for a warm app, not for a machine busy with other tests.
     /// </summary>
+    [CollectionDefinition("Ipc", DisableParallelization = true)]
+    public class IpcCollection
+    {
+    }
+
     [Collection("Ipc")]
     public class IpcTests
     {
