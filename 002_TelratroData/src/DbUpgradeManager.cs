@@ -54,7 +54,7 @@ namespace Telratro.Data
 						// Writing the version inside the step's transaction keeps schema and
 						// version number in step; a failed step leaves the version at its
 						// predecessor.
-						SetCurrentSchemaVersion(connection, step.Version);
+						SetCurrentSchemaVersion(connection, step.Version, transaction);
 
 						transaction.Commit(CommitMode.Immediate);
 					}
@@ -72,9 +72,11 @@ namespace Telratro.Data
 			}
 		}
 
-		private static void SetCurrentSchemaVersion(System.Data.Common.DbConnection connection, int version)
+		private const string SchemaVersionKey = "SchemaVersion";
+
+		private static void SetCurrentSchemaVersion(System.Data.Common.DbConnection connection, int version, SqlCeTransaction transaction)
 		{
-			connection.Execute(Queries.DbUpgradeManager_UpdateSchemaVersion, new { Version = version });
+			connection.Execute(Queries.DbUpgradeManager_UpdateSchemaVersion, new { Id = SchemaVersionKey, Value = version.ToString() }, transaction);
 		}
 
 		private static int GetCurrentSchemaVersion(System.Data.Common.DbConnection connection)
@@ -86,7 +88,7 @@ namespace Telratro.Data
 			{
 				// SingleOrDefault gives 0 when DbInfo has no rows and throws if it has more than
 				// one.
-				return connection.Query<int>(Queries.DbUpgradeManager_GetSchemaVersion).SingleOrDefault();
+				return connection.Query<int>(Queries.DbUpgradeManager_GetSchemaVersion, new { Id = SchemaVersionKey }).SingleOrDefault();
 			}
 
 			return 0;
@@ -99,44 +101,44 @@ namespace Telratro.Data
 		[UpgradeStep(1, "Initial schema")]
 		private static void InitDb(System.Data.Common.DbConnection connection, int startingVersion, SqlCeTransaction transaction)
 		{
-			connection.Execute(Queries.DbUpgradeManager_InitDb_CreateDbInfo, transaction);
-			connection.Execute(Queries.DbUpgradeManager_InitDb_CreateSyncItem, transaction);
-			connection.Execute(Queries.DbUpgradeManager_InitDb_CreateNotification, transaction);
+			connection.Execute(Queries.DbUpgradeManager_InitDb_CreateDbInfo, null, transaction);
+			connection.Execute(Queries.DbUpgradeManager_InitDb_CreateSyncItem, null, transaction);
+			connection.Execute(Queries.DbUpgradeManager_InitDb_CreateNotification, null, transaction);
 			// The DbInfo row must exist before SetCurrentSchemaVersion runs, since that only
 			// updates it.
-			connection.Execute(Queries.DbUpgradeManager_InitDb_InsertDbInfo, transaction);
+			connection.Execute(Queries.DbUpgradeManager_InitDb_InsertDbInfo, new { Id = SchemaVersionKey, Value = "0" }, transaction);
 		}
 
 		[UpgradeStep(2, "v1.1: add UnsyncedItem table")]
 		private static void Upgrade2(System.Data.Common.DbConnection connection, int startingVersion, SqlCeTransaction transaction)
 		{
-			connection.Execute(Queries.DbUpgradeManager_Upgrade2_CreateUnsyncedItem, transaction);
+			connection.Execute(Queries.DbUpgradeManager_Upgrade2_CreateUnsyncedItem, null, transaction);
 		}
 
 		[UpgradeStep(3, "v1.2: add OperationHistory table")]
 		private static void Upgrade3(System.Data.Common.DbConnection connection, int startingVersion, SqlCeTransaction transaction)
 		{
-			connection.Execute(Queries.DbUpgradeManager_Upgrade3_CreateOperationHistory, transaction);
+			connection.Execute(Queries.DbUpgradeManager_Upgrade3_CreateOperationHistory, null, transaction);
 		}
 
 		[UpgradeStep(4, "v1.2.0.2: add ServerDirectoryChange and SyncInfo tables")]
 		private static void Upgrade4(System.Data.Common.DbConnection connection, int startingVersion, SqlCeTransaction transaction)
 		{
-			connection.Execute(Queries.DbUpgradeManager_Upgrade4_CreateServerDirectoryChange, transaction);
-			connection.Execute(Queries.DbUpgradeManager_Upgrade4_CreateSyncInfo, transaction);
+			connection.Execute(Queries.DbUpgradeManager_Upgrade4_CreateServerDirectoryChange, null, transaction);
+			connection.Execute(Queries.DbUpgradeManager_Upgrade4_CreateSyncInfo, null, transaction);
 		}
 
 		[UpgradeStep(5, "v1.8.0.1: add CrmNotification table")]
 		private static void Upgrade5(System.Data.Common.DbConnection connection, int startingVersion, SqlCeTransaction transaction)
 		{
-			connection.Execute(Queries.DbUpgradeManager_Upgrade5_CreateCrmNotification, transaction);
+			connection.Execute(Queries.DbUpgradeManager_Upgrade5_CreateCrmNotification, null, transaction);
 		}
 
 		[UpgradeStep(6, "v1.15.0.2: add MD5 and SHA1 columns")]
 		private static void Upgrade6(System.Data.Common.DbConnection connection, int startingVersion, SqlCeTransaction transaction)
 		{
-			connection.Execute(Queries.DbUpgradeManager_Upgrade6_AddMD5, transaction);
-			connection.Execute(Queries.DbUpgradeManager_Upgrade6_AddSHA1, transaction);
+			connection.Execute(Queries.DbUpgradeManager_Upgrade6_AddMD5, null, transaction);
+			connection.Execute(Queries.DbUpgradeManager_Upgrade6_AddSHA1, null, transaction);
 
 			// Touch the info record, so new values get saved into database even when they are null
 			connection.Execute(Queries.SyncInfoRepository_Update, new SyncInfo(), transaction);
@@ -145,15 +147,35 @@ namespace Telratro.Data
 		[UpgradeStep(7, "v2.0.0.0: add Recurse column")]
 		private static void Upgrade7(System.Data.Common.DbConnection connection, int startingVersion, SqlCeTransaction transaction)
 		{
-			connection.Execute(Queries.DbUpgradeManager_Upgrade7_AddRecurse, transaction);
+			connection.Execute(Queries.DbUpgradeManager_Upgrade7_AddRecurse, null, transaction);
 		}
 
 		[UpgradeStep(8, "v2.0.0.1: add Share columns in SyncItem")]
 		private static void Upgrade8(System.Data.Common.DbConnection connection, int startingVersion, SqlCeTransaction transaction)
 		{
-			connection.Execute(Queries.DbUpgradeManager_Upgrade8_AddIsWritableShare, transaction);
-			connection.Execute(Queries.DbUpgradeManager_Upgrade8_AddIsSharedFolder, transaction);
-			connection.Execute(Queries.DbUpgradeManager_Upgrade8_AddIsSharedFolderChild, transaction);
+			connection.Execute(Queries.DbUpgradeManager_Upgrade8_AddIsWritableShare, null, transaction);
+			connection.Execute(Queries.DbUpgradeManager_Upgrade8_AddIsSharedFolder, null, transaction);
+			connection.Execute(Queries.DbUpgradeManager_Upgrade8_AddIsSharedFolderChild, null, transaction);
+		}
+
+		[UpgradeStep(9, "add the columns of the entities that the tables lack")]
+		private static void Upgrade9(System.Data.Common.DbConnection connection, int startingVersion, SqlCeTransaction transaction)
+		{
+			foreach (var column in new[]
+			{
+				"SyncItem ADD ParentId bigint NULL", "SyncItem ADD Name nvarchar(400) NULL", "SyncItem ADD MimeType nvarchar(200) NULL",
+				"OperationHistory ADD Name nvarchar(400) NULL", "OperationHistory ADD DirectoryName nvarchar(400) NULL",
+				"OperationHistory ADD OldName nvarchar(400) NULL", "OperationHistory ADD OldDirectoryName nvarchar(400) NULL",
+				"OperationHistory ADD ActionKind int NULL", "OperationHistory ADD Direction int NULL",
+				"OperationHistory ADD IsNew bit NULL", "OperationHistory ADD DateUtc datetime NULL",
+				"UnsyncedItem ADD OldRelativePath nvarchar(400) NULL", "UnsyncedItem ADD IsDirectory bit NULL",
+				"UnsyncedItem ADD ActionKind int NULL", "UnsyncedItem ADD Direction int NULL",
+				"UnsyncedItem ADD IsError bit NULL", "UnsyncedItem ADD ErrorText nvarchar(4000) NULL",
+				"ServerDirectoryChange ADD Id bigint NULL", "ServerDirectoryChange ADD ItemId bigint NULL"
+			})
+			{
+				connection.Execute("ALTER TABLE " + column, null, transaction);
+			}
 		}
 
 		private class UpgradeStep

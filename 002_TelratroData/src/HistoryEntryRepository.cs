@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
@@ -15,6 +16,9 @@ namespace Telratro.Data
 		/// because sortColumns is pasted into the SQL text.
 		/// </summary>
 		private static readonly Regex SortColumnsPattern = new Regex(@"^\s*\w+(\s+(asc|desc))?(\s*,\s*\w+(\s+(asc|desc))?)*\s*$", RegexOptions.IgnoreCase);
+
+		// The entry's own columns, which the insert statement leaves out.
+		private const string SetInsertedColumns = "UPDATE OperationHistory SET Name = @Name, DirectoryName = @DirectoryName, OldName = @OldName, OldDirectoryName = @OldDirectoryName, ActionKind = @ActionKind, Direction = @Direction, IsNew = @IsNew, DateUtc = @DateUtc WHERE Id = SCOPE_IDENTITY();";
 
 		public HistoryEntryRepository(SqlCeConnection connection)
 			: base(connection)
@@ -35,14 +39,15 @@ namespace Telratro.Data
 			}
 			// Paging uses offset/fetch, which needs an order by clause; start is rows skipped and
 			// count the page size, so start 200, count 100 gives rows 201 to 300.
-			var sql = Queries.HistoryEntryRepository_All + GetWhereClause(searchText) + " order by " + sortColumns + " offset @start rows fetch next @count rows only";
+			// HistoryEntryRepository_All already ends with its own order and paging; only its select is used.
+			var sql = Queries.HistoryEntryRepository_All.Split(new[] { "ORDER BY" }, StringSplitOptions.None)[0] + GetWhereClause(searchText) + " order by " + sortColumns + " offset @start rows fetch next @count rows only";
 			var parameters = new { searchText = searchText, start = start, count = count };
 			return Query(sql, parameters);
 		}
 
 		public int Count(string searchText)
 		{
-			var sql = Queries.HistoryEntryRepository_Count + GetWhereClause(searchText);
+			var sql = Queries.HistoryEntryRepository_Count.TrimEnd(';') + GetWhereClause(searchText);
 			var parameters = new { searchText = searchText };
 			// A null scalar is read as zero matches.
 			return QueryScalar<int>(sql, parameters).GetValueOrDefault(0);
@@ -50,7 +55,7 @@ namespace Telratro.Data
 
 		public void Add(HistoryEntry entry)
 		{
-			Execute(Queries.HistoryEntryRepository_Insert, entry);
+			Execute(Queries.HistoryEntryRepository_Insert + SetInsertedColumns, entry);
 		}
 
 		public void Clear()
@@ -60,7 +65,7 @@ namespace Telratro.Data
 
 		public IEnumerator<HistoryEntry> GetEnumerator()
 		{
-			return Query(Queries.HistoryEntryRepository_All).GetEnumerator();
+			return Query(Queries.HistoryEntryRepository_All, new { Start = 0, Count = int.MaxValue }).GetEnumerator();
 		}
 
 		private static string GetWhereClause(string searchText)

@@ -16,6 +16,11 @@ namespace Telratro.Data
     /// </summary>
     public class ItemRepository : RepositoryBase<SyncItem>, IItemRepository
     {
+        // The row gets the server's id and the columns the insert and update statements leave out.
+        private const string SetInsertedColumns = "UPDATE SyncItem SET Id = @Id, ParentId = @ParentId, Name = @Name, MimeType = @MimeType WHERE Id = SCOPE_IDENTITY();";
+        private const string SetUpdatedColumns = "UPDATE SyncItem SET ParentId = @ParentId, Name = @Name, MimeType = @MimeType WHERE Id = @Id;";
+        private const string AdjustRelativePath = "UPDATE SyncItem SET RelativePath = @newRelativePathWithSeparator + SUBSTRING(RelativePath, LEN(@oldRelativePathWithSeparator) + 1, 400) WHERE RelativePath LIKE @oldRelativePathWithSeparator + '%';";
+
         public ItemRepository(SqlCeConnection connection)
             : base(connection)
         {
@@ -59,7 +64,7 @@ namespace Telratro.Data
 
         public void Add(SyncItem item)
         {
-            Execute(Queries.ItemRepository_Insert, item);
+            Execute(Queries.ItemRepository_Insert + SetInsertedColumns, item);
         }
 
         public void Delete(SyncItem item)
@@ -82,13 +87,13 @@ namespace Telratro.Data
 
         public void Update(SyncItem item)
         {
-            Execute(Queries.ItemRepository_Update, item);
+            Execute(Queries.ItemRepository_Update + SetUpdatedColumns, item);
         }
 
         public void AddOrUpdate(SyncItem item)
         {
-            if (Execute(Queries.ItemRepository_Update, item) == 0)
-                Execute(Queries.ItemRepository_Insert, item);
+            if (Execute(Queries.ItemRepository_Update + SetUpdatedColumns, item) == 0)
+                Add(item);
         }
 
         public void AdjustRelativePathForDescendants(SyncItem item, string oldRelativePath)
@@ -97,16 +102,18 @@ namespace Telratro.Data
             var oldRelativePathWithSeparator = PathHelper.EnsureFinalSeparator(oldRelativePath);
             var newRelativePathWithSeparator = PathHelper.EnsureFinalSeparator(item.RelativePath);
 
-            Execute(Queries.ItemRepository_AdjustRelativePath,
+            // ItemRepository_AdjustRelativePath puts the old path's tail before the new prefix and
+            // joins two expressions without an operator, so it does not run.
+            Execute(AdjustRelativePath,
                     new {oldRelativePathWithSeparator, newRelativePathWithSeparator});
         }
 
         public void Clear()
         {
-            // Both statements share one transaction and are committed together.
+            // No foreign key refers to SyncItem, so there are no references to remove before
+            // clearing (ItemRepository_RemoveReferencesBeforeClear would need an @Id).
             using (var t = BeginTransaction())
             {
-                Execute(Queries.ItemRepository_RemoveReferencesBeforeClear, null, t);
                 Execute(Queries.ItemRepository_Clear, null, t);
 
                 t.Commit(CommitMode.Immediate);

@@ -1,10 +1,13 @@
+using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Data;
 using System.Data.Common;
 using System.Data.SqlServerCe;
 using System.Linq;
 using log4net;
 using Telratro.Utils;
+using Telratro.Utils.Diagnostics;
 using Dapper;
 using JetBrains.Annotations;
 
@@ -18,6 +21,13 @@ namespace Telratro.Data
         private readonly SqlCeConnection _connection;
         private readonly bool _logQueries;
         private readonly ILog _log;
+
+        static RepositoryBase()
+        {
+            // The MD5/SHA1 columns hold hex text (nvarchar(32)/(40)); the code uses the bytes.
+            SqlMapper.RemoveTypeMap(typeof(byte[]));
+            SqlMapper.AddTypeHandler(new HexTextHandler());
+        }
 
         protected RepositoryBase(SqlCeConnection connection)
         {
@@ -88,6 +98,24 @@ namespace Telratro.Data
         protected SqlCeTransaction BeginTransaction()
         {
             return _connection.BeginTransaction();
+        }
+
+        private class HexTextHandler : SqlMapper.TypeHandler<byte[]>
+        {
+            public override void SetValue(IDbDataParameter parameter, byte[] value)
+            {
+                parameter.DbType = DbType.String;
+                parameter.Value = (object)value.ToHexString() ?? DBNull.Value;
+            }
+
+            public override byte[] Parse(object value)
+            {
+                var hex = (string)value;
+                var bytes = new byte[hex.Length / 2];
+                for (int i = 0; i < bytes.Length; i++)
+                    bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+                return bytes;
+            }
         }
     }
 

@@ -8,6 +8,10 @@ namespace Telratro.Data
 {
 	public class ServerDirectoryChangeRepository : RepositoryBase<ServerDirectoryChange>, IServerDirectoryChangeRepository
 	{
+		// Rows are keyed on the path; the change's id and its folder's id are kept beside it.
+		private const string SetInsertedColumns = "UPDATE ServerDirectoryChange SET Id = @Id, ItemId = @ItemId WHERE RelativePath = @RelativePath;";
+		private const string GetPathById = "SELECT RelativePath FROM ServerDirectoryChange WHERE Id = @Id;";
+
 		public ServerDirectoryChangeRepository(SqlCeConnection connection)
 			: base(connection)
 		{
@@ -33,12 +37,20 @@ namespace Telratro.Data
 		/// </summary>
 		private void Add(ServerDirectoryChange change, SqlCeTransaction transaction)
 		{
-			Execute(Queries.ServerDirectoryChangeRepository_Insert, change, transaction);
+			Execute(Queries.ServerDirectoryChangeRepository_Insert + SetInsertedColumns, change, transaction);
+		}
+
+		/// <summary>
+		/// The statements find a change by its path: this gives the path of the change with this id.
+		/// </summary>
+		private string GetPath(long id, SqlCeTransaction transaction = null)
+		{
+			return QueryScalar<string>(GetPathById, new { Id = id }, transaction).GetValueOrDefault(null);
 		}
 
 		public void Delete(long id)
 		{
-			Execute(Queries.ServerDirectoryChangeRepository_Delete, new { Id = id });
+			Execute(Queries.ServerDirectoryChangeRepository_Delete, new { RelativePath = GetPath(id) });
 		}
 
 		public void Clear()
@@ -91,7 +103,10 @@ namespace Telratro.Data
 
 		public void IncrementActionCount(long id)
 		{
-			Execute(Queries.ServerDirectoryChangeRepository_IncrementActionCount, new { Id = id });
+			// A change that was never stored has no path to count under.
+			var relativePath = GetPath(id);
+			if (relativePath != null)
+				Execute(Queries.ServerDirectoryChangeRepository_IncrementActionCount, new { RelativePath = relativePath });
 		}
 
 		public void DecrementActionCount(long id)
@@ -100,8 +115,9 @@ namespace Telratro.Data
 			// same commit that drops its action count to none.
 			using (var transaction = BeginTransaction())
 			{
-				Execute(Queries.ServerDirectoryChangeRepository_DecrementActionCount, new { Id = id }, transaction);
-				Execute(Queries.ServerDirectoryChangeRepository_DeleteIfNoActions, new { Id = id }, transaction);
+				var relativePath = GetPath(id, transaction);
+				Execute(Queries.ServerDirectoryChangeRepository_DecrementActionCount, new { RelativePath = relativePath }, transaction);
+				Execute(Queries.ServerDirectoryChangeRepository_DeleteIfNoActions, new { RelativePath = relativePath }, transaction);
 
 				transaction.Commit(CommitMode.Immediate);
 			}

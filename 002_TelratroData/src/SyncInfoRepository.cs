@@ -15,7 +15,7 @@ namespace Telratro.Data
 		public SyncInfo GetInfo()
 		{
 			// An empty table yields a default SyncInfo, so callers never get null.
-			return Query(Queries.SyncInfoRepository_Get).FirstOrDefault() ?? new SyncInfo();
+			return Query(Queries.SyncInfoRepository_Get, new { Id = SyncInfo.SingleRowId }).FirstOrDefault() ?? new SyncInfo();
 		}
 
 		public void SetInfo(SyncInfo info)

@@ -9,6 +9,9 @@ namespace Telratro.Data
 {
 	public class UnsyncedItemRepository : RepositoryBase<UnsyncedItem>, IUnsyncedItemRepository
 	{
+		// The item's own columns, which the insert statement leaves out.
+		private const string SetInsertedColumns = "UPDATE UnsyncedItem SET OldRelativePath = @OldRelativePath, IsDirectory = @IsDirectory, ActionKind = @ActionKind, Direction = @Direction, IsError = @IsError, ErrorText = @ErrorText WHERE Id = SCOPE_IDENTITY();";
+
 		public UnsyncedItemRepository(SqlCeConnection connection)
 			: base(connection)
 		{
@@ -32,32 +35,34 @@ namespace Telratro.Data
 			}
 		}
 
-		/// <summary>
-		/// The relative path is bound to the parameter named id.
-		/// </summary>
 		public UnsyncedItem GetByPath(string relativePath)
 		{
-			return Query(Queries.UnsyncedItemRepository_GetByPath, new { id = relativePath }).SingleOrDefault();
+			return Query(Queries.UnsyncedItemRepository_GetByPath, new { RelativePath = relativePath }).SingleOrDefault();
 		}
 
 		public void Add(UnsyncedItem item)
 		{
-			Execute(Queries.UnsyncedItemRepository_Insert, item);
+			Execute(Queries.UnsyncedItemRepository_Insert + SetInsertedColumns, item);
 		}
 
+		/// <summary>
+		/// Replaces the entry recorded for the item's path: the caller passes a new item, without
+		/// the stored one's id.
+		/// </summary>
 		public void Update(UnsyncedItem item)
 		{
-			Execute(Queries.UnsyncedItemRepository_Update, item);
+			Delete(item.RelativePath);
+			Add(item);
 		}
 
 		public void Delete(string relativePath)
 		{
-			Execute(Queries.UnsyncedItemRepository_Delete, new { id = relativePath });
+			Execute(Queries.UnsyncedItemRepository_Delete, new { GetByPath(relativePath)?.Id });
 		}
 
 		public void MarkAllAsRead()
 		{
-			Execute(Queries.UnsyncedItemRepository_MarkAllAsRead);
+			Execute(Queries.UnsyncedItemRepository_MarkAllAsRead, new { IsRead = true });
 		}
 
 		public void Clear()

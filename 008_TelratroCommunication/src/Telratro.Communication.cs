@@ -30,6 +30,12 @@ namespace Telratro.Communication
 
 		private readonly IAuthenticationModule _basicClient;
 
+		/// <summary>
+		/// The encoding the framework's Basic module writes: the system code page on .NET, one byte
+		/// per character (Latin-1) under Mono.
+		/// </summary>
+		private static readonly Encoding FrameworkEncoding = Type.GetType("Mono.Runtime") != null ? Encoding.GetEncoding(28591) : Encoding.Default;
+
 		#endregion
 
 		#region Methods
@@ -85,7 +91,7 @@ namespace Telratro.Communication
 		#region Private methods
 
 		/// <summary>
-		/// Decodes the base64 payload with the system default code page and re-encodes the same
+		/// Decodes the base64 payload with the framework's encoding and re-encodes the same
 		/// text as UTF-8. Null, incomplete or non-Basic authorizations are returned unchanged.
 		/// </summary>
 		private static Authorization FixEncoding(Authorization auth)
@@ -96,7 +102,7 @@ namespace Telratro.Communication
 				try
 				{
 					var bytes = Convert.FromBase64String(auth.Message.Substring("Basic ".Length));
-					var message = Encoding.Default.GetString(bytes);
+					var message = FrameworkEncoding.GetString(bytes);
 					bytes = Encoding.UTF8.GetBytes(message);
 					// A new Authorization is built because only the message changes; the
 					// completion flag and connection group are carried over.

@@ -8,5 +8,8 @@ namespace Telratro.Core.Business
 		public int Id { get; set; }
 
 		public string Message { get; set; }
+
+		// The table's column for the message.
+		public string Content { get { return Message; } set { Message = value; } }
 	}
 }

@@ -28,5 +28,11 @@ namespace Telratro.Core.Business
 		public SyncActionKind ActionKind { get; set; }
 
 		public SyncActionDirection Direction { get; set; }
+
+		// Columns of the first OperationHistory schema, which its insert statement fills.
+		public SyncActionKind SyncAction => ActionKind;
+		public string RelativePath => System.IO.Path.Combine(DirectoryName ?? string.Empty, Name ?? string.Empty);
+		public string ParentRelativePath => DirectoryName ?? string.Empty;
+		public DateTime SyncedAt => DateUtc;
 	}
 }

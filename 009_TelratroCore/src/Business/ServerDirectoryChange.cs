@@ -16,5 +16,8 @@ namespace Telratro.Core.Business
 		public int ActionCount { get; set; }
 
 		public bool Recurse { get; set; }
+
+		// The table's key column.
+		public string RelativePath { get { return Path; } set { Path = value; } }
 	}
 }

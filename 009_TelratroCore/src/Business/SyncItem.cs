@@ -42,6 +42,13 @@ namespace Telratro.Core.Business
 
 		public ItemState State { get; set; }
 
+		// Columns of the SyncItem table under the names its statements use; Hash and WillNotify
+		// belong to the first schema and are no longer used.
+		public DateTime? ModifiedAt { get { return ModificationDateUtc; } set { ModificationDateUtc = value ?? default(DateTime); } }
+		public bool IsShared => IsSharedFolder;
+		public bool WillNotify => false;
+		public int? Hash => null;
+
 		/// <summary>
 		/// A shallow copy: the hash arrays are shared, which is safe as they are replaced, never
 		/// changed in place.

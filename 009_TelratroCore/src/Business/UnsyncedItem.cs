@@ -34,6 +34,15 @@ namespace Telratro.Core.Business
 
 		public bool IsRead { get; set; }
 
+		/// <summary>
+		/// The database's id of the entry.
+		/// </summary>
+		public long Id { get; set; }
+
+		// Columns of the UnsyncedItem table under the names its statements use.
+		public UnsyncedCause Reason { get { return Cause; } set { Cause = value; } }
+		public DateTime DetectedAt { get { return DateUtc; } set { DateUtc = value; } }
+
 		public override bool Equals(object obj)
 		{
 			var other = obj as UnsyncedItem;
