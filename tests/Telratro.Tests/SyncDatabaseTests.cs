@@ -11,6 +11,14 @@ using Xunit;
 namespace Telratro.Tests
 {
     /// <summary>
+    /// Runs alone: XDG_CONFIG_HOME is process-wide, and DPAPI keeps its keys under it too.
+    /// </summary>
+    [CollectionDefinition("AppData", DisableParallelization = true)]
+    public class AppDataCollection
+    {
+    }
+
+    /// <summary>
     /// The account's database as DatabaseFactory opens it, on the SQL Server Compact stand-in. The
     /// application data folder (SoftwareInfo.AppDataPath) is pointed at a temporary folder.
     /// </summary>
