@@ -688,7 +688,8 @@ namespace Telratro.Communication
 
 		private HttpWebRequest CreateRequest(string method, Uri uri, bool authenticate)
 		{
-			var serverUri = ServerUri;
+			// Reading ServerUri loads the proxy, language and limits from the settings on first use.
+			_ = ServerUri;
 			var request = (HttpWebRequest)WebRequest.Create(uri);
 			request.Method = method;
 			request.Timeout = (int)RequestTimeout.TotalMilliseconds;
