@@ -54,7 +54,10 @@ namespace Telratro.Data
 
         public IEnumerable<SyncItem> GetChildren(SyncItem parent)
         {
-            return Query(Queries.ItemRepository_GetChildren, parent);
+            // The query gives every path under the folder, and none under the root's empty path;
+            // the scans walk the tree themselves, so only the direct children are kept.
+            var descendants = string.IsNullOrEmpty(parent.RelativePath) ? this : Query(Queries.ItemRepository_GetChildren, parent);
+            return descendants.Where(item => item.ParentId == parent.Id);
         }
 
         public IEnumerable<SyncItem> GetDirectoriesWithErrors()
@@ -69,8 +72,7 @@ namespace Telratro.Data
 
         public void Delete(SyncItem item)
         {
-            // Descendants are deleted before the item itself. The child query matches every path
-            // under the folder, not only direct children.
+            // Descendants are deleted before the item itself, each folder's children in turn.
             if (item.IsDirectory)
             {
                 foreach (var child in GetChildren(item).ToList())

@@ -24,6 +24,9 @@ namespace Telratro.Business
     /// </summary>
     public class FileImportManager : IFileImportManager
     {
+        // Inside namespace Telratro.Business these names would bind to the classes, not to the services.
+        private static Core.ISettingsProvider SettingsProvider => Core.Services.SettingsProvider;
+
         private static readonly ILog _log = LogManager.GetLogger(typeof(FileImportManager));
 
         /// <summary>

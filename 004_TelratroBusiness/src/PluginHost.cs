@@ -14,6 +14,9 @@ namespace Telratro.Business
 {
     public class PluginHost : IPluginHost
     {
+        // Inside namespace Telratro.Business these names would bind to the classes, not to the services.
+        private static Core.Business.ISyncService SyncService => Core.Services.SyncService;
+
         private static readonly ILog _log = LogManager.GetLogger(typeof(PluginHost));
         private readonly List<IPlugin> _plugins = new List<IPlugin>();
 

@@ -27,6 +27,11 @@ namespace Telratro.Business
     /// </summary>
     internal class ShellRequestManager : IDisposable
     {
+        // Inside namespace Telratro.Business these names would bind to the classes, not to the services.
+        private static Core.ISettingsProvider SettingsProvider => Core.Services.SettingsProvider;
+        private static Core.Business.ISyncService SyncService => Core.Services.SyncService;
+        private static Core.IFileImportManager FileImportManager => Core.Services.FileImportManager;
+
         private static readonly ILog _log = LogManager.GetLogger(typeof(ShellRequestManager));
         private readonly PathTrie<StatusCount> _itemStatusCache = new PathTrie<StatusCount>();
         private readonly Dictionary<Type, Action<IpcRequestEventArgs>> _ipcRequestHandlers = new Dictionary<Type, Action<IpcRequestEventArgs>>();

@@ -17,6 +17,10 @@ namespace Telratro.Business
     /// </summary>
     internal abstract class SyncAction : ISyncAction
     {
+        // Inside namespace Telratro.Business these names would bind to the classes, not to the services.
+        protected static ISettingsProvider SettingsProvider => Core.Services.SettingsProvider;
+        protected static ISyncService SyncService => Core.Services.SyncService;
+
         private readonly SyncItem _item;
 
         protected SyncAction(SyncItem item)

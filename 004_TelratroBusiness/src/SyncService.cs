@@ -1995,7 +1995,7 @@ namespace Telratro.Business
                     // The relative path of the parent is unknown: get it from the server
                     _log.WarnFormat("Unknown relative path for '{0}', getting it from server", parentItem);
                     var logicalPath = _syncClient.GetLogicalPath(parentItem.Id);
-                    parentItem.RelativePath = string.Join("\\", logicalPath.Select(p => p.Name));
+                    parentItem.RelativePath = string.Join(System.IO.Path.DirectorySeparatorChar.ToString(), logicalPath.Select(p => p.Name));
                     var last = logicalPath.Last();
                     parentItem.Name = last.Name;
                     parentItem.ParentId = last.ParentId;
@@ -2434,7 +2434,7 @@ namespace Telratro.Business
                 item.State = ItemState.Warning;
                 _shellRequestManager.SetError(item);
                 string text = StringTemplate.Format(LocalizedStrings.TransferFailedFormat, action) +
-                                Environment.NewLine + LocalizedStrings.DeviceDissociatedTextFormat;
+                                Environment.NewLine + StringTemplate.Format(LocalizedStrings.DeviceDissociatedTextFormat, new { SoftwareInfo.ProductName });
                 LogUnsyncedItem(action, e, UnsyncedCause.UnrecoverableError, text);
                 return false;
             }

@@ -16,6 +16,10 @@ namespace Telratro.Business
 {
     public class UpdateManager : IUpdateManager
     {
+        // Inside namespace Telratro.Business these names would bind to the classes, not to the services.
+        private static Core.ISettingsProvider SettingsProvider => Core.Services.SettingsProvider;
+        private static Core.Business.ISyncService SyncService => Core.Services.SyncService;
+
         private static readonly ILog _log = LogManager.GetLogger(typeof(UpdateManager));
         private Timer _updateTimer;
         private bool _isDownloading;

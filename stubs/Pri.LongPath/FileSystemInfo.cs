@@ -25,13 +25,13 @@ namespace Pri.LongPath
         public DateTime LastWriteTimeUtc
         {
             get => Fresh().LastWriteTimeUtc;
-            set => _info.LastWriteTimeUtc = value;
+            set => Fresh().LastWriteTimeUtc = value;
         }
 
         public FileAttributes Attributes
         {
             get => Fresh().Attributes;
-            set => _info.Attributes = value;
+            set => Fresh().Attributes = value;
         }
 
         protected System.IO.FileSystemInfo Fresh()

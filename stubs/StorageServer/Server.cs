@@ -56,6 +56,21 @@ namespace StorageServer
             }
         }
 
+        /// <summary>
+        /// The query string's parameters (System.Web's parser would put the host process under
+        /// System.Web's configuration).
+        /// </summary>
+        private static NameValueCollection ParseQuery(string query)
+        {
+            var result = new NameValueCollection();
+            foreach (var pair in query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var parts = pair.Split(new[] { '=' }, 2);
+                result.Add(Uri.UnescapeDataString(parts[0].Replace('+', ' ')), parts.Length > 1 ? Uri.UnescapeDataString(parts[1].Replace('+', ' ')) : "");
+            }
+            return result;
+        }
+
         private void Listen()
         {
             while (_listener.IsListening)
@@ -94,7 +109,7 @@ namespace StorageServer
                 {
                     Context = context,
                     Method = context.Request.HttpMethod,
-                    Query = HttpUtility.ParseQueryString(context.Request.Url.Query),
+                    Query = ParseQuery(context.Request.Url.Query),
                     DeviceId = context.Request.Headers["X-DeviceId"]
                 };
                 int rest = path.IndexOf("/rest/", StringComparison.Ordinal);
@@ -358,7 +373,8 @@ namespace StorageServer
                 passphraseSet = state.PassPhrase != null,
                 fileSizeLimits = new
                 {
-                    defaultMaxFileSize = a.DefaultMaxFileSize,
+                    // The client takes the default as a ceiling, so no limit (0) is sent as the largest size.
+                    defaultMaxFileSize = a.DefaultMaxFileSize > 0 ? a.DefaultMaxFileSize : long.MaxValue,
                     byType = a.FileSizeLimits.Select(l => new { typeName = l.TypeName, maxFileSize = l.MaxFileSize, extensions = l.Extensions })
                 },
                 lastModificationId = _store.LastChangeId(a.Email),

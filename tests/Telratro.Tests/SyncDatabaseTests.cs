@@ -84,7 +84,7 @@ namespace Telratro.Tests
             Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), found.ModificationDateUtc);
             Assert.Equal(101, items.GetByPath("éTÉ/A.TXT").Id);
             Assert.Equal(100, items.GetByPath("été/a.txt").ParentId);
-            Assert.Equal(new long[] { 101, 102, 103 }, items.GetChildren(items.GetById(100)).Select(i => i.Id).OrderBy(i => i));
+            Assert.Equal(new long[] { 101, 102 }, items.GetChildren(items.GetById(100)).Select(i => i.Id).OrderBy(i => i));
             Assert.Equal(101, items.FindByMimeType("text/plain").Single().Id);
 
             items.UpdateState(102, ItemState.Error);
