@@ -655,7 +655,7 @@ namespace Telratro.ViewModel
 				}
 
 				string notificationText = UpdateHelper.GetUpdateAvailableMessage(info, false);
-				_loginViewModel.NotificationService.Notify(notificationText, NotificationType.Info, closedByUser: true, onTextClick: userActionToDo, lifeSpanInMilliseconds: 10000);
+				_loginViewModel.NotificationService.Notify(notificationText, NotificationType.Info, null, true, userActionToDo, null, 10000);
 
 				return fromResult;
 			}

@@ -787,7 +787,7 @@ namespace Telratro.ViewModel
                     task = tcs.Task;
                     onActivated = () =>
                     {
-                        var message = UpdateHelper.GetUpdateAvailableMessage(info, isFinalUserMessage: true);
+                        var message = UpdateHelper.GetUpdateAvailableMessage(info, true);
                         if (_dialogService.ShowMessage(message, null, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                             tcs.SetResult(true);
                         else
@@ -796,7 +796,7 @@ namespace Telratro.ViewModel
                     onDismissed = () => tcs.SetResult(false);
                 }
 
-                var notificationText = UpdateHelper.GetUpdateAvailableMessage(info, isFinalUserMessage: false);
+                var notificationText = UpdateHelper.GetUpdateAvailableMessage(info, false);
                 // Shown for 10000 ms; the strategy's task does not finish until the user acts or
                 // dismisses it.
                 _notificationService.Notify(notificationText, NotificationType.Info, null, true, onActivated, onDismissed, 10000);

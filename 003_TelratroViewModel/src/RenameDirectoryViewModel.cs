@@ -200,6 +200,7 @@ namespace Telratro.ViewModel
             catch (Exception ex)
             {
                 DialogService.ShowMessage(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
             }
             // Looks for another member whose sync path equals this user's current folder; if one
             // is found, the two paths are exchanged.

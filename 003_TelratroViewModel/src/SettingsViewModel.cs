@@ -603,7 +603,7 @@ private void MoveSyncFolder()
 			}
 	);
 
-	var result = DialogService.PickFolder(ref path, null, description, Environment.SpecialFolder.Desktop);
+	var result = DialogService.PickFolder(ref path, null, description, Environment.SpecialFolder.Desktop, true, true);
 
 	if (result == true)
 	{
@@ -927,7 +927,7 @@ private void CheckUpdate()
 
 	var feedback = new ManualUpdateCheckFeedbackStrategy(this);
 
-	UpdateHelper.CheckUpdateAsync(feedback, logErrors: true)
+	UpdateHelper.CheckUpdateAsync(feedback, true)
 		.ContinueWith(t =>
 		{
 			if (t.Exception != null)
@@ -974,14 +974,14 @@ private class ManualUpdateCheckFeedbackStrategy : IUpdateFeedbackStrategy
 		// A forced update is applied without asking; the user only gets a notification.
 		if (info.ForceUpdate)
 		{
-			var message = UpdateHelper.GetUpdateAvailableMessage(info, mandatory: false);
+			var message = UpdateHelper.GetUpdateAvailableMessage(info, false);
 
 			_settingsViewModel.NotificationService.Notify(message);
 
 			return TaskHelper.FromResult(true); 
 		}
 
-		var text = UpdateHelper.GetUpdateAvailableMessage(info, mandatory: true);
+		var text = UpdateHelper.GetUpdateAvailableMessage(info, true);
 		// Otherwise the user decides, and only Yes applies the update.
 		var res = _settingsViewModel.DialogService.ShowMessage(text, null, MessageBoxButton.YesNo, MessageBoxImage.Question);
 		if (res == MessageBoxResult.Yes)

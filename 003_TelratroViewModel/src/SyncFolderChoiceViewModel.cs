@@ -103,8 +103,8 @@ namespace Telratro.ViewModel
             // The dialog browses from the parent, because the chosen folder gets the product's
             // root folder name appended below.
             var browseDirectory = Path.GetDirectoryName(SyncFolderPath);
-            var result = DialogService.PickFolder(ref browseDirectory, description: SyncFolderText,
-                rootFolder: Environment.SpecialFolder.Desktop, showNewFolderButton: true, tryExpandNodes: true);
+            var result = DialogService.PickFolder(ref browseDirectory, null, SyncFolderText,
+                Environment.SpecialFolder.Desktop, true, true);
             if (result == true)
             {
                 // Whatever the user picks, the sync folder is a subfolder named by RootFolderName

@@ -46,6 +46,14 @@ namespace Telratro.Utils
         }
 
         /// <summary>
+        /// Tells whether <paramref name="value"/> occurs in the text under <paramref name="comparison"/>.
+        /// </summary>
+        public static bool Contains(this string text, string value, StringComparison comparison)
+        {
+            return text.IndexOf(value, comparison) >= 0;
+        }
+
+        /// <summary>
         /// Joins the strings with <paramref name="separator"/>.
         /// </summary>
         public static string Join(this IEnumerable<string> values, string separator)

@@ -11,7 +11,7 @@ namespace Telratro.ViewModel.UiServices
         /// Set force to show even when a similar notice was suppressed; timeout null falls back to
         /// the service default.
         /// </summary>
-        void Notify(string text, NotificationType type, string title = null, bool force = false, Action clickAction = null,
+        void Notify(string text, NotificationType type = NotificationType.Info, string title = null, bool force = false, Action clickAction = null,
             Action closeAction = null, int? timeout = null);
 
         /// <summary>

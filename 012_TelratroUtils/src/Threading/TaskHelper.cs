@@ -36,7 +36,7 @@ namespace Telratro.Utils.Threading
         /// which takes the name and raises <see cref="ThreadHelper.ThreadCleanup"/> when the
         /// action ends.
         /// </summary>
-        public static Task StartNew(Action action, string name, TaskCreationOptions options)
+        public static Task StartNew(Action action, string name, TaskCreationOptions options = TaskCreationOptions.None)
         {
             if (action == null)
             {
