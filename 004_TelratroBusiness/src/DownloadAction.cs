@@ -253,7 +253,7 @@ namespace Telratro.Business
             }
             while (exists);
 
-            return tempPath;
+            return PathHelper.GetRelativePath(tempPath, rootPath);
         }
 
         private static readonly ILog log = LogManager.GetLogger(typeof(DownloadAction));

@@ -143,9 +143,12 @@ namespace Telratro.Business
                                 // share state that the call changes.
                                 var oldpath = action2.Item.RelativePath; // copy because new method will update the properties
                                 var previous_path = action2.Item.ToString();
-                                action.RenameForConflict();
+                                // The queued upload takes the conflict name; the rename keeps the
+                                // incoming item's id and moves the local file to that name.
+                                action2.RenameForConflict();
                                 var renameaction = new RenameOrMoveLocalAction(action.Item.Clone(), oldpath) { Cause = "Conflict" };
-                                _log.DebugFormat("Conflict detected; local file {0} will be renamed to {1}", previous_path, action.Item);
+                                renameaction.UpdateNameAndParent(action2.Item.Name, action2.Item.RelativePath, action2.Item.ParentId);
+                                _log.DebugFormat("Conflict detected; local file {0} will be renamed to {1}", previous_path, action2.Item);
                                 // The rename goes before the queued step, so the local file is
                                 // moved aside before that step runs. The conflicting incoming step
                                 // goes to the end.
@@ -168,9 +171,11 @@ namespace Telratro.Business
                                     var oldpath = action2.Item.RelativePath;
                                     var previous_path = action2.Item.ToString();
                                     action.RenameForConflict();
-                                    // Built from the queued item, not the new one, so the rename
-                                    // carries that item's download details.
-                                    var renameaction = new RenameOrMoveLocalAction(action2.Item.Clone(), oldpath) { Cause = "Conflict" }; // create action with old action item (so that we have right download url)
+                                    // Built from the queued item, so the rename keeps its id, and
+                                    // given the conflict name, so the local file is moved there
+                                    // before it is uploaded.
+                                    var renameaction = new RenameOrMoveLocalAction(action2.Item.Clone(), oldpath) { Cause = "Conflict" };
+                                    renameaction.UpdateNameAndParent(action.Item.Name, action.Item.RelativePath, action.Item.ParentId);
                                     _log.DebugFormat("Conflict detected; local file {0} will be renamed to {1}", previous_path, action.Item);
 
                                     _actions.AddBefore(prev, renameaction); // first, rename it

@@ -3,14 +3,17 @@ using System.Collections.Concurrent;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using Telratro.Communication;
 using Telratro.Core;
 using Telratro.Core.Business;
 using Telratro.Core.Messages;
+using Telratro.FileSystem;
 using Telratro.Utils;
 
 namespace Telratro.Tests
@@ -33,6 +36,7 @@ namespace Telratro.Tests
         public string PassPhraseAnswer;
         public readonly ConcurrentQueue<string> KeyAnswers = new ConcurrentQueue<string>();
         public readonly ConcurrentQueue<object> Prompts = new ConcurrentQueue<object>();
+        public readonly ConcurrentQueue<object> Messages = new ConcurrentQueue<object>();
         public string Device;
         private readonly string _previousConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         private SyncStatus _status = SyncStatus.Stopped;
@@ -61,6 +65,8 @@ namespace Telratro.Tests
             Messenger.Default.Subscribe<EncryptionKeyPromptEventArgs>(OnEncryptionKeyPrompt);
             Messenger.Default.Subscribe<SyncProgressEventArgs>(OnSyncProgress);
             Messenger.Default.Subscribe<SyncOperationCompleteEventArgs>(OnOperationComplete);
+            Messenger.Default.Subscribe<UnsyncedItemEventArgs>(OnMessage);
+            Messenger.Default.Subscribe<StorageChangedEventArgs>(OnMessage);
         }
 
         public ISyncService SyncService => ServiceLocator.Instance.GetService<ISyncService>();
@@ -104,11 +110,15 @@ namespace Telratro.Tests
             WaitUntilIdle();
         }
 
-        /// <summary>Waits until sync has been idle, with no operation, for the server-change delay and more.</summary>
+        /// <summary>
+        /// Waits until sync is idle and nothing has happened, since the call and since the last
+        /// activity, for longer than the file watcher's and the server changes' delays.
+        /// </summary>
         public void WaitUntilIdle(int quietSeconds = 5)
         {
             var watch = Stopwatch.StartNew();
-            while (_status != SyncStatus.Idle || DateTime.UtcNow - _lastActivity < TimeSpan.FromSeconds(quietSeconds))
+            var start = DateTime.UtcNow;
+            while (_status != SyncStatus.Idle || DateTime.UtcNow - (_lastActivity > start ? _lastActivity : start) < TimeSpan.FromSeconds(quietSeconds))
             {
                 if (watch.Elapsed > TimeSpan.FromSeconds(60))
                     throw new TimeoutException("Sync did not become idle; status " + _status);
@@ -124,6 +134,57 @@ namespace Telratro.Tests
             if (modifiedUtc != null)
                 File.SetLastWriteTimeUtc(path, modifiedUtc.Value);
             return path;
+        }
+
+        /// <summary>
+        /// Renames or moves as a file manager does, with one rename (Mono's File.Move links and
+        /// unlinks, which a watcher sees as a new file and a deleted one).
+        /// </summary>
+        public void Move(string relativePath, string newRelativePath)
+        {
+            using (var mv = Process.Start("mv", "\"" + Path.Combine(SyncFolder, relativePath) + "\" \"" + Path.Combine(SyncFolder, newRelativePath) + "\""))
+            {
+                mv.WaitForExit();
+            }
+        }
+
+        /// <summary>The account's paths on the server, outside the recycle bin, with '/' separators.</summary>
+        public string[] ServerPaths()
+        {
+            lock (Server.Store.Sync)
+            {
+                return Server.Store.State.Items
+                    .Select(i => Server.Store.LogicalPath(i))
+                    .Where(path => path.Count > 0 && !path.Any(i => i.InBin))
+                    .Select(path => string.Join("/", path.Select(i => i.Name)))
+                    .OrderBy(p => p, StringComparer.Ordinal).ToArray();
+            }
+        }
+
+        /// <summary>The paths in this device's sync folder, with '/' separators.</summary>
+        public string[] LocalPaths()
+        {
+            return Directory.GetFileSystemEntries(SyncFolder, "*", SearchOption.AllDirectories)
+                .Select(p => p.Substring(SyncFolder.Length + 1))
+                .OrderBy(p => p, StringComparer.Ordinal).ToArray();
+        }
+
+        /// <summary>Another device of the account, which changes the server's files through its own client.</summary>
+        public SyncClient OtherDevice()
+        {
+            var client = new SyncClient();
+            client.Login(Email, Password, false);
+            return client;
+        }
+
+        /// <summary>Uploads a file through <paramref name="client"/> into the folder <paramref name="parentId"/>.</summary>
+        public SyncItem Upload(SyncClient client, long parentId, string name, string content)
+        {
+            string source = Path.Combine(Root, "upload-" + Guid.NewGuid().ToString("N"));
+            File.WriteAllText(source, content);
+            var item = new SyncItem { ParentId = parentId, Name = name, Size = content.Length, ModificationDateUtc = DateTime.UtcNow };
+            client.UploadItem(item, new FileSystemProvider().GetFile(source), new TransferProgress());
+            return item;
         }
 
         private void OnSyncFolderChoice(object sender, SyncFolderChoiceEventArgs e)
@@ -149,8 +210,14 @@ namespace Telratro.Tests
             e.EncryptionKey = key;
         }
 
+        private void OnMessage(object sender, EventArgs e)
+        {
+            Messages.Enqueue(e);
+        }
+
         private void OnSyncProgress(object sender, SyncProgressEventArgs e)
         {
+            Messages.Enqueue(e.Status);
             _status = e.Status;
             _lastActivity = DateTime.UtcNow;
         }
@@ -169,6 +236,8 @@ namespace Telratro.Tests
             Messenger.Default.Unsubscribe<EncryptionKeyPromptEventArgs>(OnEncryptionKeyPrompt);
             Messenger.Default.Unsubscribe<SyncProgressEventArgs>(OnSyncProgress);
             Messenger.Default.Unsubscribe<SyncOperationCompleteEventArgs>(OnOperationComplete);
+            Messenger.Default.Unsubscribe<UnsyncedItemEventArgs>(OnMessage);
+            Messenger.Default.Unsubscribe<StorageChangedEventArgs>(OnMessage);
             Server.Stop();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previousConfigHome);
             Directory.Delete(Root, true);
