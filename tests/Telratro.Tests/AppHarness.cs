@@ -34,6 +34,8 @@ namespace Telratro.Tests
         public readonly ConcurrentQueue<HistoryEntry> Operations = new ConcurrentQueue<HistoryEntry>();
         public SecurityType SecurityAnswer = SecurityType.Auto;
         public string PassPhraseAnswer;
+        /// <summary>The answer to the import prompt, as ImportMediaPromptViewModel gives it; none declines.</summary>
+        public string ImportTargetAnswer;
         public readonly ConcurrentQueue<string> KeyAnswers = new ConcurrentQueue<string>();
         public readonly ConcurrentQueue<object> Prompts = new ConcurrentQueue<object>();
         public readonly ConcurrentQueue<object> Messages = new ConcurrentQueue<object>();
@@ -67,6 +69,9 @@ namespace Telratro.Tests
             Messenger.Default.Subscribe<SyncOperationCompleteEventArgs>(OnOperationComplete);
             Messenger.Default.Subscribe<UnsyncedItemEventArgs>(OnMessage);
             Messenger.Default.Subscribe<StorageChangedEventArgs>(OnMessage);
+            Messenger.Default.Subscribe<AccessLinkEventArgs>(OnMessage);
+            Messenger.Default.Subscribe<EmailShareRequestEventArgs>(OnMessage);
+            Messenger.Default.Subscribe<ImportMediaPromptEventArgs>(OnImportMediaPrompt);
         }
 
         public ISyncService SyncService => ServiceLocator.Instance.GetService<ISyncService>();
@@ -210,6 +215,14 @@ namespace Telratro.Tests
             e.EncryptionKey = key;
         }
 
+        private void OnImportMediaPrompt(object sender, ImportMediaPromptEventArgs e)
+        {
+            Messages.Enqueue(e);
+            e.Handled = true;
+            e.Import = ImportTargetAnswer != null;
+            e.TargetDirectoryName = ImportTargetAnswer ?? e.TargetDirectoryName;
+        }
+
         private void OnMessage(object sender, EventArgs e)
         {
             Messages.Enqueue(e);
@@ -238,6 +251,9 @@ namespace Telratro.Tests
             Messenger.Default.Unsubscribe<SyncOperationCompleteEventArgs>(OnOperationComplete);
             Messenger.Default.Unsubscribe<UnsyncedItemEventArgs>(OnMessage);
             Messenger.Default.Unsubscribe<StorageChangedEventArgs>(OnMessage);
+            Messenger.Default.Unsubscribe<AccessLinkEventArgs>(OnMessage);
+            Messenger.Default.Unsubscribe<EmailShareRequestEventArgs>(OnMessage);
+            Messenger.Default.Unsubscribe<ImportMediaPromptEventArgs>(OnImportMediaPrompt);
             Server.Stop();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previousConfigHome);
             Directory.Delete(Root, true);
