@@ -70,6 +70,7 @@ namespace Telratro.Tests
             Messenger.Default.Subscribe<UnsyncedItemEventArgs>(OnMessage);
             Messenger.Default.Subscribe<StorageChangedEventArgs>(OnMessage);
             Messenger.Default.Subscribe<AccessLinkEventArgs>(OnMessage);
+            Messenger.Default.Subscribe<LoggedOutEventArgs>(OnMessage);
             Messenger.Default.Subscribe<EmailShareRequestEventArgs>(OnMessage);
             Messenger.Default.Subscribe<ImportMediaPromptEventArgs>(OnImportMediaPrompt);
         }
@@ -252,6 +253,7 @@ namespace Telratro.Tests
             Messenger.Default.Unsubscribe<UnsyncedItemEventArgs>(OnMessage);
             Messenger.Default.Unsubscribe<StorageChangedEventArgs>(OnMessage);
             Messenger.Default.Unsubscribe<AccessLinkEventArgs>(OnMessage);
+            Messenger.Default.Unsubscribe<LoggedOutEventArgs>(OnMessage);
             Messenger.Default.Unsubscribe<EmailShareRequestEventArgs>(OnMessage);
             Messenger.Default.Unsubscribe<ImportMediaPromptEventArgs>(OnImportMediaPrompt);
             Server.Stop();

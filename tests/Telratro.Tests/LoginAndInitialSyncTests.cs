@@ -86,6 +86,32 @@ namespace Telratro.Tests
         }
 
         [Fact]
+        public void APaymentDefaultRefusesTheLogin()
+        {
+            using (var app = new AppHarness(new JObject { ["paymentRequired"] = true }))
+            {
+                app.Start("pc1");
+                Assert.Throws<PaymentDefaultException>(() => app.Login());
+                Assert.False(app.SyncService.IsLoggedIn);
+            }
+        }
+
+        [Fact]
+        public void UnlinkingTheDeviceForgetsItsCredentialsAndTheServerRefusesIt()
+        {
+            _app.Start("pc1");
+            _app.Login();
+            _app.SyncService.UnlinkDevice();
+
+            Assert.False(_app.SyncService.IsLoggedIn);
+            Assert.Equal(LogoutCause.AccountUnlinked, _app.Messages.OfType<LoggedOutEventArgs>().Single().Cause);
+            Assert.Null(_app.Settings.Password);
+            Assert.Null(_app.Settings.SyncFolder);
+            Assert.Equal(AppHarness.Email, _app.Settings.Email);
+            Assert.Throws<DeviceDissociatedException>(() => _app.Login());
+        }
+
+        [Fact]
         public void TheInitialSyncGoesBothWaysAndASecondLoginTransfersNothing()
         {
             var date = new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc);
