@@ -258,7 +258,16 @@ namespace Telratro.Tests
             Messenger.Default.Unsubscribe<ImportMediaPromptEventArgs>(OnImportMediaPrompt);
             Server.Stop();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previousConfigHome);
-            Directory.Delete(Root, true);
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+                // A background thread of the stopped services may still have been writing.
+                Thread.Sleep(1000);
+                Directory.Delete(Root, true);
+            }
         }
     }
 }

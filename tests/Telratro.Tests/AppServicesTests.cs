@@ -188,6 +188,9 @@ namespace Telratro.Tests
             File.WriteAllText(Path.Combine(device, "notes.txt"), "not media");
             _app.Start("pc1");
             _app.LoginAndSync();
+            // Mono's watcher may miss files written at once into a folder it has just seen created.
+            Directory.CreateDirectory(Path.Combine(_app.SyncFolder, "Camera", "DCIM"));
+            _app.WaitUntilIdle();
             _app.ImportTargetAnswer = "Camera";
 
             _abortAfterCopying = 1;
