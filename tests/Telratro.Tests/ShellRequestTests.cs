@@ -4,9 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Telratro.Core;
+using Telratro.Core.Business;
+using Telratro.Core.Data;
 using Telratro.Core.Messages;
 using Telratro.IPC;
 using Telratro.IPC.Messages;
+using Telratro.Utils;
 using Xunit;
 
 namespace Telratro.Tests
@@ -62,6 +65,16 @@ namespace Telratro.Tests
                 Send<AvailableMenuItemsRequest, AvailableMenuItemsResponse>(new AvailableMenuItemsRequest(new[] { _outside })).AvailableMenuItems);
             Assert.Equal(AvailableMenuItems.None,
                 Send<AvailableMenuItemsRequest, AvailableMenuItemsResponse>(new AvailableMenuItemsRequest(new[] { InSyncFolder("a.txt"), _outside })).AvailableMenuItems);
+
+            // A folder shared for writing is no longer offered for links, on another device too.
+            Directory.CreateDirectory(InSyncFolder("team"));
+            _app.WaitUntilIdle();
+            var team = ServiceLocator.Instance.GetService<IDatabaseFactory>().GetSyncDatabase().Items.GetByPath("team");
+            _app.SyncService.ShareByEmail(new[] { new Contact { Email = "bob@example.test" } }, "Team", "", new[] { team }, false, null, true, false);
+            _app.Start("pc2");
+            _app.LoginAndSync();
+            Assert.Equal(AvailableMenuItems.None,
+                Send<AvailableMenuItemsRequest, AvailableMenuItemsResponse>(new AvailableMenuItemsRequest(new[] { InSyncFolder("team") })).AvailableMenuItems);
         }
 
         [Fact]
