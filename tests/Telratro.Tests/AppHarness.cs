@@ -136,7 +136,20 @@ namespace Telratro.Tests
         {
             string path = Path.Combine(SyncFolder, relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, content);
+            // Mono checks its emulated share modes after creating the file, so the app, woken by
+            // the watcher, can open it for reading first; the write is then tried again.
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    File.WriteAllText(path, content);
+                    break;
+                }
+                catch (IOException) when (attempt < 20)
+                {
+                    Thread.Sleep(100);
+                }
+            }
             if (modifiedUtc != null)
                 File.SetLastWriteTimeUtc(path, modifiedUtc.Value);
             return path;

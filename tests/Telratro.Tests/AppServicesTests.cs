@@ -110,7 +110,7 @@ namespace Telratro.Tests
             sync.ResumeSync();
             _app.WaitUntilIdle();
             Assert.False(Directory.Exists(_app.SyncFolder));
-            File.WriteAllText(Path.Combine(moved, "b.txt"), "b");
+            _app.Write(Path.Combine(moved, "b.txt"), "b");
             _app.WaitUntilIdle();
 
             Assert.Equal("a", File.ReadAllText(Path.Combine(moved, "a.txt")));

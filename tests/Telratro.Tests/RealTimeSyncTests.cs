@@ -43,6 +43,7 @@ namespace Telratro.Tests
             _app.Move("new.txt", "renamed.txt");
             _app.WaitUntilIdle();
             _app.Move("renamed.txt", "folder/renamed.txt");
+            _app.WaitUntilIdle();
             _app.Move("folder", "folder2");
             _app.WaitUntilIdle();
             File.Delete(Path.Combine(_app.SyncFolder, "seed.txt"));
