@@ -136,22 +136,21 @@ namespace Telratro.Tests
         {
             string path = Path.Combine(SyncFolder, relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            // Mono checks its emulated share modes after creating the file, so the app, woken by
-            // the watcher, can open it for reading first; the write is then tried again.
-            for (int attempt = 1; ; attempt++)
+            if (File.Exists(path))
             {
-                try
-                {
-                    File.WriteAllText(path, content);
-                    break;
-                }
-                catch (IOException) when (attempt < 20)
-                {
-                    Thread.Sleep(100);
-                }
+                File.WriteAllText(path, content);
+                if (modifiedUtc != null)
+                    File.SetLastWriteTimeUtc(path, modifiedUtc.Value);
+                return path;
             }
+            // A new file is written beside the sync folder and moved in whole: Mono checks its
+            // emulated share modes only after creating a file, so the app, woken by the watcher,
+            // could open it first and the write would be refused.
+            string temp = Path.Combine(Root, Guid.NewGuid().ToString("N"));
+            File.WriteAllText(temp, content);
             if (modifiedUtc != null)
-                File.SetLastWriteTimeUtc(path, modifiedUtc.Value);
+                File.SetLastWriteTimeUtc(temp, modifiedUtc.Value);
+            File.Move(temp, path);
             return path;
         }
 
