@@ -136,21 +136,15 @@ namespace Telratro.Tests
         {
             string path = Path.Combine(SyncFolder, relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            if (File.Exists(path))
-            {
-                File.WriteAllText(path, content);
-                if (modifiedUtc != null)
-                    File.SetLastWriteTimeUtc(path, modifiedUtc.Value);
-                return path;
-            }
             // A new file is written beside the sync folder and moved in whole: Mono checks its
             // emulated share modes only after creating a file, so the app, woken by the watcher,
             // could open it first and the write would be refused.
-            string temp = Path.Combine(Root, Guid.NewGuid().ToString("N"));
-            File.WriteAllText(temp, content);
+            string target = File.Exists(path) ? path : Path.Combine(Root, Guid.NewGuid().ToString("N"));
+            File.WriteAllText(target, content);
             if (modifiedUtc != null)
-                File.SetLastWriteTimeUtc(temp, modifiedUtc.Value);
-            File.Move(temp, path);
+                File.SetLastWriteTimeUtc(target, modifiedUtc.Value);
+            if (target != path)
+                File.Move(target, path);
             return path;
         }
 
