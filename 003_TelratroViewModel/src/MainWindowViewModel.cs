@@ -632,6 +632,7 @@ namespace Telratro.ViewModel
                 bool autoLogin = false;
                 GotoLogin(autoLogin, message, isError);
                 WindowService.Restore();
+                OnPropertyChanged(nameof(IsLoggedIn));
             }
             else
                 DispatcherService.Invoke(() => LoggedOut(sender, e));

@@ -135,8 +135,12 @@ namespace Telratro.Business
 
             if (connectedMember == null)
             {
-                // Assumes ConnectedMembers and its list already exist, as GetConnectedMembersInfo
-                // ensures.
+                if (_settings.ConnectedMembers == null)
+                {
+                    _settings.ConnectedMembers = new ConnectionSettings();
+                    _settings.ConnectedMembers.Members = new List<MemberSetting>();
+                }
+
                 _settings.ConnectedMembers.Members.Add(new MemberSetting { UserId = userId });
                 connectedMember = _settings.ConnectedMembers?.Members?.Where(x => x.UserId == userId).FirstOrDefault();
             }

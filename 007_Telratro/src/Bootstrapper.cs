@@ -24,8 +24,9 @@ namespace Telratro
         private static readonly ILog _log = LogManager.GetLogger(typeof(Bootstrapper));
 
         /// <summary>
-        /// Registers every business service; SyncService comes last, since its constructor reads
-        /// the others.
+        /// Registers every business service; SyncService comes after the others, since its
+        /// constructor reads them, and the plug-ins last, since their Initialize may read the host,
+        /// which reads SyncService.
         /// </summary>
         public static void RegisterServices()
         {
@@ -42,6 +43,7 @@ namespace Telratro
             locator.Register<IOAuthAuthorizationProvider>(new OAuthAuthorizationProvider());
             locator.Register<IUpdateManager>(new UpdateManager());
             locator.Register<IFileImportManager>(new FileImportManager());
+            locator.Register<ISyncService>(new SyncService());
 
             var pluginHost = new PluginHost();
             locator.Register<IPluginHost>(pluginHost);
@@ -54,8 +56,6 @@ namespace Telratro
                     pluginHost.LoadPlugins(Assembly.LoadFrom(file));
                 }
             }
-
-            locator.Register<ISyncService>(new SyncService());
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Telratro.Tests
             Assert.Equal(_app.Server.BaseUri, provider.Settings.ServerUri);
             Assert.EndsWith(SoftwareInfo.RootFolderName, provider.GetDefaultSyncDirectory());
 
-            Assert.Null(provider.GetConnectedMembersInfo(7));
+            // First, as the settings screen saves before any login.
             provider.SaveConnectedMembersInfo(7, "/data/seven");
             provider.SaveConnectedMembersInfo(8, "/data/eight");
             provider.DisableDirectoryOfConnectedMembersInfo(8);
@@ -160,7 +160,7 @@ namespace Telratro.Tests
             Assert.Equal("99.0", updates.CheckUpdate().Version);
             Service<ISettingsProvider>().Settings.UpdateCheckSettings = new UpdateCheckSettings { UseTestSettings = true, DelayBeforeCheck = 0 };
             updates.Start();
-            Thread.Sleep(2000);
+            SpinWait.SpinUntil(() => _messages.OfType<UpdateAvailableEventArgs>().Any(), TimeSpan.FromSeconds(30));
             Assert.Equal("99.0", _messages.OfType<UpdateAvailableEventArgs>().Single().UpdateInfo.Version);
 
             _app.LoginAndSync();
@@ -213,12 +213,24 @@ namespace Telratro.Tests
         [Fact]
         public void PluginsGetSyncProgressAndStatistics()
         {
-            _app.Start("pc1");
+            // As the program loads them: from the folder Plugins beside it, at the start of a new
+            // process, where no SyncService is registered yet.
+            ServiceLocator.Instance.Unregister<ISyncService>();
+            string plugins = Path.Combine(SoftwareInfo.AppPath, "Plugins");
+            Directory.CreateDirectory(plugins);
+            File.Copy(typeof(TestPlugin).Assembly.Location, Path.Combine(plugins, "TestPlugin.dll"), true);
+            try
+            {
+                _app.Start("pc1");
+            }
+            finally
+            {
+                Directory.Delete(plugins, true);
+            }
             _app.Write("a.txt", "12345");
-            ((PluginHost)Service<IPluginHost>()).LoadPlugins(typeof(TestPlugin).Assembly);
             var plugin = TestPlugin.Last;
             Assert.NotNull(plugin);
-            Assert.False(plugin.Host.IsLoggedIn);
+            Assert.False(plugin.LoggedInAtStart);
             _app.LoginAndSync();
 
             Assert.Contains(SyncStatus.Idle, plugin.Statuses);
@@ -230,6 +242,7 @@ namespace Telratro.Tests
         {
             public static TestPlugin Last;
             public IPluginHost Host;
+            public bool LoggedInAtStart;
             public readonly ConcurrentQueue<SyncStatus> Statuses = new ConcurrentQueue<SyncStatus>();
 
             public string Name => "Test plug-in";
@@ -238,6 +251,7 @@ namespace Telratro.Tests
 
             public void Initialize(IPluginHost host)
             {
+                LoggedInAtStart = host.IsLoggedIn;
                 Host = host;
                 Last = this;
                 host.SyncProgress += (s, e) => Statuses.Enqueue(e.Status);

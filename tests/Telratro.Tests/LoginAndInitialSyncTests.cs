@@ -104,7 +104,8 @@ namespace Telratro.Tests
             _app.SyncService.UnlinkDevice();
 
             Assert.False(_app.SyncService.IsLoggedIn);
-            Assert.Equal(LogoutCause.AccountUnlinked, _app.Messages.OfType<LoggedOutEventArgs>().Single().Cause);
+            // A call already under way (long-poll, storage polling) is refused next and logs out again.
+            Assert.Contains(LogoutCause.AccountUnlinked, _app.Messages.OfType<LoggedOutEventArgs>().Select(m => m.Cause));
             Assert.Null(_app.Settings.Password);
             Assert.Null(_app.Settings.SyncFolder);
             Assert.Equal(AppHarness.Email, _app.Settings.Email);

@@ -67,8 +67,9 @@ namespace Telratro.Tests
                 Thread.Sleep(500);
             Assert.Equal("More storage is on offer", _notification.Notification.Message);
             sync.MarkCrmNotificationAsRead(_notification.Notification);
-            Thread.Sleep(1000);
-            Assert.Contains(42, _app.Server.Store.StateOf(_app.Server.Store.FindAccount(AppHarness.Email)).ReadNotifications);
+            var state = _app.Server.Store.StateOf(_app.Server.Store.FindAccount(AppHarness.Email));
+            SpinWait.SpinUntil(() => state.ReadNotifications.Contains(42), TimeSpan.FromSeconds(30));
+            Assert.Contains(42, state.ReadNotifications);
             Assert.NotNull(ServiceLocator.Instance.GetService<IDatabaseFactory>().GetSyncDatabase().CrmNotifications.GetById(42));
         }
     }

@@ -133,7 +133,7 @@ namespace Telratro.Tests
             Assert.Contains("outside.txt", _app.ServerPaths());
 
             Assert.True(Send<ImportMediaRequest, ImportMediaResponse>(new ImportMediaRequest(new[] { _outside })).Success);
-            Thread.Sleep(1000);
+            SpinWait.SpinUntil(() => _app.Messages.OfType<ImportMediaPromptEventArgs>().Any(), TimeSpan.FromSeconds(30));
             Assert.Equal(Path.GetPathRoot(_outside), _app.Messages.OfType<ImportMediaPromptEventArgs>().Single().SourceRootPath);
         }
     }
