@@ -140,7 +140,20 @@ namespace Telratro.Tests
             // emulated share modes only after creating a file, so the app, woken by the watcher,
             // could open it first and the write would be refused.
             string target = File.Exists(path) ? path : Path.Combine(Root, Guid.NewGuid().ToString("N"));
-            File.WriteAllText(target, content);
+            // The app may hold a file open for a moment (hashing it, or the upload's read lock);
+            // the write is then tried again, as a user would.
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    File.WriteAllText(target, content);
+                    break;
+                }
+                catch (IOException) when (attempt < 50)
+                {
+                    Thread.Sleep(100);
+                }
+            }
             if (modifiedUtc != null)
                 File.SetLastWriteTimeUtc(target, modifiedUtc.Value);
             if (target != path)
