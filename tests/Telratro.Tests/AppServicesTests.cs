@@ -188,23 +188,26 @@ namespace Telratro.Tests
             File.WriteAllText(Path.Combine(device, "notes.txt"), "not media");
             _app.Start("pc1");
             _app.LoginAndSync();
-            // Mono's watcher may miss files written at once into a folder it has just seen created.
-            Directory.CreateDirectory(Path.Combine(_app.SyncFolder, "Camera", "DCIM"));
-            _app.WaitUntilIdle();
+            // Sync waits while the files are copied: under Mono the app, woken by the watcher, could
+            // open a new file before the copy's emulated share check, which would then refuse it.
+            _app.SyncService.SuspendSync();
             _app.ImportTargetAnswer = "Camera";
 
             _abortAfterCopying = 1;
             Service<IFileImportManager>().ImportMediaFromDevice(device);
-            _app.WaitUntilIdle();
+            SpinWait.SpinUntil(() => _messages.OfType<FileImportProgressEventArgs>().Any(m => m.State == FileImportProgressState.Complete), TimeSpan.FromSeconds(30));
             Assert.Single(Directory.GetFiles(Path.Combine(_app.SyncFolder, "Camera", "DCIM")));
             Assert.Equal(FileImportProgressState.Complete, _messages.OfType<FileImportProgressEventArgs>().Last().State);
 
             _abortAfterCopying = int.MaxValue;
             Service<IFileImportManager>().ImportMediaFromDevice(device);
-            _app.WaitUntilIdle();
+            SpinWait.SpinUntil(() => _messages.OfType<FileImportProgressEventArgs>().Count(m => m.State == FileImportProgressState.Complete) == 2, TimeSpan.FromSeconds(30));
             var last = _messages.OfType<FileImportProgressEventArgs>().Last();
             Assert.Equal(1, last.TotalFiles);
             Assert.Equal(1, last.CopiedFiles);
+            _app.SyncService.ForceFullNextSync();
+            _app.SyncService.ResumeSync();
+            _app.WaitUntilIdle();
             Assert.Contains("Camera/DCIM/photo.jpg", _app.ServerPaths());
             Assert.Contains("Camera/DCIM/video.mp4", _app.ServerPaths());
             Assert.DoesNotContain("Camera/notes.txt", _app.ServerPaths());
