@@ -130,17 +130,11 @@ namespace Telratro.Business
 
         public MemberSetting SaveConnectedMembersInfo(long userId, string syncFolderPath)
         {
-            var existingConnectedMember = _settings.ConnectedMembers?.Members?.Where(x => x.UserId == userId).FirstOrDefault();
+            var existingConnectedMember = GetConnectedMembersInfo(userId);
             var connectedMember = existingConnectedMember;
 
             if (connectedMember == null)
             {
-                if (_settings.ConnectedMembers == null)
-                {
-                    _settings.ConnectedMembers = new ConnectionSettings();
-                    _settings.ConnectedMembers.Members = new List<MemberSetting>();
-                }
-
                 _settings.ConnectedMembers.Members.Add(new MemberSetting { UserId = userId });
                 connectedMember = _settings.ConnectedMembers?.Members?.Where(x => x.UserId == userId).FirstOrDefault();
             }
