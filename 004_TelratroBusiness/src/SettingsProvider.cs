@@ -94,6 +94,9 @@ namespace Telratro.Business
                 FileSystem.GetDirectory(directory).Create();
 
             var xmlWriterSettings = new XmlWriterSettings { Indent = true };
+            // Saves from other threads (a logout raised by the server beside the user's own) wait
+            // their turn instead of failing on the file that the first one holds open.
+            lock (_serializer)
             using (var stream = FileSystem.GetFile(filePath).OpenWrite())
             {
                 // OpenWrite does not truncate, so without this a shorter document would leave

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Telratro.Business;
@@ -82,6 +83,8 @@ namespace Telratro.Tests
             provider.UpdatePathOfConnectedMembersInfo(7, "/data/seven-moved");
             Assert.True(provider.IsSyncPathTaken(8, "/data/seven-moved"));
             Assert.False(provider.IsSyncPathTaken(7, "/data/seven-moved"));
+            // Saves from two threads at once, as a logout raised by the server beside the user's own.
+            Parallel.For(0, 40, i => provider.SaveSettings());
 
             _app.Start("pc1");
             provider = Service<ISettingsProvider>();
