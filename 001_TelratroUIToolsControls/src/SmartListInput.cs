@@ -51,6 +51,7 @@ namespace Telratro.UITools.Controls
 
         private ListBox _suggestionsBox;
         private Popup _suggestionsPopup;
+        private Window _window;
 
         #endregion
 
@@ -69,6 +70,7 @@ namespace Telratro.UITools.Controls
             CreateSuggestionsPopup();
 
             Loaded += SmartListInput_Loaded;
+            Unloaded += SmartListInput_Unloaded;
         }
 
         private void SmartListInput_Loaded(object sender, RoutedEventArgs e)
@@ -78,7 +80,21 @@ namespace Telratro.UITools.Controls
             {
                 return;
             }
+            _window = window;
             window.LocationChanged += window_LocationChanged;
+        }
+
+        /// <summary>
+        /// The window's handler is removed while the control is out of the tree, so the window
+        /// neither keeps it alive nor gathers one handler per Loaded; Loaded adds it again.
+        /// </summary>
+        private void SmartListInput_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (_window != null)
+            {
+                _window.LocationChanged -= window_LocationChanged;
+                _window = null;
+            }
         }
 
         /// <summary>
@@ -182,6 +198,8 @@ namespace Telratro.UITools.Controls
 
             _paragraph = new Paragraph();
             _richTextBox.Document = new FlowDocument(_paragraph);
+            // Containers of an earlier template belong to its paragraph; every item is placed anew.
+            _containers.Clear();
 
             // Items added before the template was applied had no paragraph to go into
             // (PopulateItems returns early while _paragraph is null). They are placed here.
@@ -284,13 +302,13 @@ namespace Telratro.UITools.Controls
 
         private void RichTextBoxLostFocus(object sender, RoutedEventArgs e)
         {
-            // delay validation for 100ms because when a suggestion will be selected
-            // we must not validate
-            DelayedValidateInput();
-            // If focus moved into the popup (for example via the Down key), the popup must stay
-            // open so a suggestion can still be picked.
+            // If focus moved into the popup (for example via the Down key or a click), the popup
+            // must stay open and the text unvalidated, so a suggestion can still be picked.
             if (!_suggestionsPopup.IsKeyboardFocusWithin)
             {
+                // delay validation for 100ms because when a suggestion will be selected
+                // we must not validate
+                DelayedValidateInput();
                 HideSuggestions();
             }
         }
@@ -540,7 +558,7 @@ namespace Telratro.UITools.Controls
             foreach (var item in e.OldItems)
             {
                 // find container for item and remove it.
-                var container = _containers.FirstOrDefault(c => c.Item == item);
+                var container = _containers.FirstOrDefault(c => Equals(c.Item, item));
                 if (container == null)
                 {
                     continue;
@@ -591,8 +609,10 @@ namespace Telratro.UITools.Controls
                 RemoveItemContainer(container);
             }
 
-            // Typed runs that belong to no item are also wiped, leaving an empty paragraph.
+            // Typed runs that belong to no item are also wiped, then the items the collection
+            // holds now (a new ItemsSource, or a reset one) are placed.
             _paragraph.Inlines.Clear(); // to remove empty inlines we simply clear the paragraph
+            PopulateItems(Items, 0);
         }
         
         private static bool IsSeparator(Inline inline)
