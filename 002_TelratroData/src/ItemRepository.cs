@@ -19,7 +19,6 @@ namespace Telratro.Data
         // The row gets the server's id and the columns the insert and update statements leave out.
         private const string SetInsertedColumns = "UPDATE SyncItem SET Id = @Id, ParentId = @ParentId, Name = @Name, MimeType = @MimeType WHERE Id = SCOPE_IDENTITY();";
         private const string SetUpdatedColumns = "UPDATE SyncItem SET ParentId = @ParentId, Name = @Name, MimeType = @MimeType WHERE Id = @Id;";
-        private const string AdjustRelativePath = "UPDATE SyncItem SET RelativePath = @newRelativePathWithSeparator + SUBSTRING(RelativePath, LEN(@oldRelativePathWithSeparator) + 1, 400) WHERE RelativePath LIKE @oldRelativePathWithSeparator + '%';";
 
         public ItemRepository(SqlCeConnection connection)
             : base(connection)
@@ -104,9 +103,7 @@ namespace Telratro.Data
             var oldRelativePathWithSeparator = PathHelper.EnsureFinalSeparator(oldRelativePath);
             var newRelativePathWithSeparator = PathHelper.EnsureFinalSeparator(item.RelativePath);
 
-            // ItemRepository_AdjustRelativePath puts the old path's tail before the new prefix and
-            // joins two expressions without an operator, so it does not run.
-            Execute(AdjustRelativePath,
+            Execute(Queries.ItemRepository_AdjustRelativePath,
                     new {oldRelativePathWithSeparator, newRelativePathWithSeparator});
         }
 

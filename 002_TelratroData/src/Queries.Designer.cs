@@ -276,7 +276,7 @@ namespace Telratro.Data {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to UPDATE SyncItem&#xD;&#xA;SET RelativePath =&#xD;&#xA;    RelativePath&#xD;&#xA;    -- remove old path prefix&#xD;&#xA;    -- remove one length more so the preceding separator is removed&#xD;&#xA;    RIGHT(RelativePath, LEN(RelativePath) - (LEN(@oldRelativePathWithSeparator) - 1))&#xD;&#xA;    -- add new path prefix&#xD;&#xA;    + @newRelativePathWithSeparator&#xD;&#xA;WHERE RelativePath LIKE @oldRelativePathWithSeparator + &apos;%&apos;;.
+        ///   Looks up a localized string similar to UPDATE SyncItem&#xD;&#xA;SET RelativePath =&#xD;&#xA;    -- add new path prefix&#xD;&#xA;    @newRelativePathWithSeparator&#xD;&#xA;    -- remove old path prefix, its final separator included&#xD;&#xA;    + RIGHT(RelativePath, LEN(RelativePath) - LEN(@oldRelativePathWithSeparator))&#xD;&#xA;WHERE RelativePath LIKE @oldRelativePathWithSeparator + &apos;%&apos;;.
         /// </summary>
         internal static string ItemRepository_AdjustRelativePath {
             get {
