@@ -265,7 +265,8 @@ namespace Telratro.ViewModel
                 }
             }
 
-            if (validateAll || parameterName == "Password")
+            // Turning protection on or off changes whether the password is needed at all.
+            if (validateAll || parameterName.In("Password", "PasswordProtected"))
             {
                 errors["Password"] = null;
 

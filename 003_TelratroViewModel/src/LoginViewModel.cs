@@ -176,10 +176,10 @@ namespace Telratro.ViewModel
 			Email = Settings.Email;
 			Password = Settings.Password;
 			UseOAuth = Settings.OAuth != null;
-			// With OAuth, auto-login only proceeds when the stored credentials are complete.
-			// Otherwise the user has to start the OAuth flow.
+			// With OAuth, auto-login asked by the caller only proceeds when the stored credentials
+			// are complete. Otherwise the user has to start the OAuth flow.
 			if (UseOAuth)
-				autoLogin = AreCredentialsReady();
+				autoLogin = autoLogin && AreCredentialsReady();
 
 			if (!autoLogin)
 				WindowService.Restore();

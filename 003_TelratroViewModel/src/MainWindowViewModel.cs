@@ -473,6 +473,9 @@ namespace Telratro.ViewModel
                     // UpdateTray falls back to the idle states.
                     case Core.Messages.SyncStatus.Finished:
                         {
+                            // The handler hooked above is taken off before the transfer is dropped.
+                            if (_transferProgress != null)
+                                _transferProgress.ProgressChanged -= TransferProgressChanged;
                             _transferProgress = null;
                             TrayToolTipGenerator = () => LocalizedStrings.ReadyToolTip;
                             TrayVisualState = "Ready";
@@ -501,8 +504,8 @@ namespace Telratro.ViewModel
                             {
                                 string current = progress.CurrentTransfer;
                                 // The string is non-empty here, but TransferProgress itself can be
-                                // null, as the check above shows; that case reaches this line.
-                                double? cp = progress.TransferProgress.CurrentProgress;
+                                // null, as the check above shows; then no percentage is shown.
+                                double? cp = progress.TransferProgress?.CurrentProgress;
                                 if (cp != null)
                                     current += string.Format(" ({0:P0})", cp);
 

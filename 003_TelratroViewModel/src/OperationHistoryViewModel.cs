@@ -66,6 +66,7 @@ namespace Telratro.ViewModel
             }
 
             _entries.Refresh();
+            NoResults = _entries.Count == 0;
         }
 
         #endregion

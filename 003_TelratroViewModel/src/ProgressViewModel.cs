@@ -31,8 +31,9 @@ namespace Telratro.ViewModel
         {
             base.OnClosing(dialogResult, e);
 
-            // Blocks a user close only while the task is in the Running state.
-            if (_task.Status == TaskStatus.Running)
+            // Blocks a user close until the task has ended, whether it is running or still
+            // waiting to start.
+            if (!_task.IsCompleted)
                 e.Cancel = true;
         }
     }

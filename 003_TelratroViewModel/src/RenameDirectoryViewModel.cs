@@ -216,6 +216,13 @@ namespace Telratro.ViewModel
                 SettingsProvider.UpdatePathOfConnectedMembersInfo(member.UserId, destination);
                 SettingsProvider.DisableDirectoryOfConnectedMembersInfo(member.UserId);
             }
+            else
+            {
+                // As after browsing: the member info and the settings follow the moved folder.
+                SettingsProvider.UpdatePathOfConnectedMembersInfo(Settings.UserId, destination);
+                Settings.SyncFolder = destination;
+                SettingsProvider.SaveSettings();
+            }
             Synchonize();
         }
         private void BrowseDirectoryPath()

@@ -667,6 +667,11 @@ private bool TrySave()
 
 		if (!TryMoveSyncFolder())
 		{
+			// A failed move has suspended sync as well, and the folder stays where it was.
+			if (wasSyncEnabled && !SyncService.IsSyncEnabled)
+			{
+				SyncService.ResumeSync();
+			}
 			return false;
 		}
 
@@ -701,7 +706,8 @@ private bool TryMoveSyncFolder()
 
 		try
 		{
-			// Resumed by TrySave after Save, and only when sync was enabled beforehand.
+			// Resumed by TrySave after Save or a failed move, and only when sync was enabled
+			// beforehand.
 			SyncService.SuspendSync();
 
 			// A true result means the move finished but some old files stayed behind, so it is

@@ -56,6 +56,7 @@ namespace Telratro.ViewModel
                 // replaced, not duplicated.
                 Items.RemoveAll(i => i.RelativePath == item.RelativePath);
                 Items.Add(new UnsyncedItemViewModel(item));
+                NoResults = CollectionViewSource.GetDefaultView(Items).IsEmpty;
             }
         }
 
@@ -84,8 +85,8 @@ namespace Telratro.ViewModel
                 : (Predicate<object>)null;
 
             IsFiltered = isFiltered;
-            // NoResults and NoResultsText are only recomputed here, so they can lag behind items
-            // added later by OnUnsyncedItem.
+            // OnUnsyncedItem recomputes NoResults as items arrive; NoResultsText only changes
+            // here.
             NoResults = view.IsEmpty;
             NoResultsText = isFiltered ? LocalizedStrings.NoMatchingNotificationText : LocalizedStrings.NoNotificationText;
         }
