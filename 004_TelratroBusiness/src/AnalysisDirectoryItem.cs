@@ -25,7 +25,8 @@ namespace Telratro.Business
 
         public IEnumerable<IFileSystemEntry> GetDescendants()
         {
-            return _item.GetDescendants().Select(CreateEntry);
+            // Each level is wrapped by its own folder, so every descendant has its real Parent.
+            return GetChildren().SelectMany(child => new[] { child }.Concat(child is IDirectoryItem directory ? directory.GetDescendants() : Enumerable.Empty<IFileSystemEntry>()));
         }
 
         public void Create()

@@ -122,11 +122,14 @@ namespace Telratro.Business
             // A root like "E:\" becomes "E:" to match Win32_LogicalDisk.Name.
             var driveLetter = rootPath.TrimEnd('\\');
             // Backslashes and quotes are escaped so the path cannot break the WQL string.
-            var query = new ManagementObjectSearcher(string.Format("select * from Win32_LogicalDisk where Name='{0}'", driveLetter.Replace("\\", "\\\\").Replace("'", "\\'")));
-            var result = query.Get().Cast<ManagementObject>().FirstOrDefault();
-            if (result != null)
+            using (var query = new ManagementObjectSearcher(string.Format("select * from Win32_LogicalDisk where Name='{0}'", driveLetter.Replace("\\", "\\\\").Replace("'", "\\'"))))
+            using (var disks = query.Get())
             {
-                return (string)result.GetPropertyValue("Description");
+                var result = disks.Cast<ManagementObject>().FirstOrDefault();
+                if (result != null)
+                {
+                    return (string)result.GetPropertyValue("Description");
+                }
             }
 
             return null;

@@ -67,12 +67,17 @@ namespace Telratro.Business
                     {
                         string parent = LongPath.Path.GetDirectoryName(Item.RelativePath);
                         SyncItem parentItem = syncDb.Items.GetByPath(parent);
-                        // The move is sent only when the new parent folder is already in the
-                        // database, since its id becomes ParentId.
+                        // The move can be sent only when the new parent folder is already in the
+                        // database, since its id becomes ParentId; otherwise the action fails and
+                        // nothing is rewritten.
                         if (parentItem != null)
                         {
                             Item.ParentId = parentItem.Id;
                             SyncClient.MoveItem(Item);
+                        }
+                        else
+                        {
+                            throw new ItemNotFoundException("The new parent folder isn't in the database", null);
                         }
                     }
                     else

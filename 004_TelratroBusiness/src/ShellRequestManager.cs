@@ -608,7 +608,10 @@ namespace Telratro.Business
         /// </summary>
         public void InitItemsStatusCache(IEnumerable<SyncItem> items)
         {
-            _itemStatusCache.Clear();
+            lock (_itemStatusCache)
+            {
+                _itemStatusCache.Clear();
+            }
             using (DeferRefreshIcons())
             {
                 foreach (var item in items)

@@ -73,16 +73,17 @@ namespace Telratro.Business
 
         private static bool ComputeHashes(SyncItem item)
         {
-            // A hash already known for the item, of either kind, means no file read happens here.
-            if (item.MD5 != null || item.SHA1 != null)
+            // With both hashes known for the item no file read happens here. A missing one is
+            // worked out from the file, so that two items always share a kind to compare.
+            if (item.MD5 != null && item.SHA1 != null)
                 return true;
 
             try
             {
                 using (FileStream stream = File.OpenRead(Path.Combine(Services.SettingsProvider.Settings.SyncFolder, item.RelativePath)))
+                using (var md5 = MD5.Create())
+                using (var sha1 = SHA1.Create())
                 {
-                    var md5 = MD5.Create();
-                    var sha1 = SHA1.Create();
                     var buffer = new byte[8192];
 
                     int bytesRead;
@@ -94,8 +95,8 @@ namespace Telratro.Business
                     // Both hashes are fed the same blocks, so the file is read only once.
                     md5.TransformFinalBlock(buffer, 0, 0);
                     sha1.TransformFinalBlock(buffer, 0, 0);
-                    item.MD5 = md5.Hash;
-                    item.SHA1 = sha1.Hash;
+                    item.MD5 = item.MD5 ?? md5.Hash;
+                    item.SHA1 = item.SHA1 ?? sha1.Hash;
                     return true;
                 }
             }

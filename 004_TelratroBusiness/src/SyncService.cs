@@ -1025,10 +1025,19 @@ namespace Telratro.Business
                     SaveServerDirectoryChanges(changes, false);
 
                     // The high-water mark moves forward before the analysis runs. If the analysis
-                    // throws, the same change ids are filtered out on the next pass, and the copy
-                    // saved by SaveServerDirectoryChanges is what keeps track of them.
+                    // throws (it logs the error), the loop goes on with the next changes: the same
+                    // change ids are filtered out on the next pass, and the copy saved by
+                    // SaveServerDirectoryChanges is what keeps track of them.
                     _lastSeenChangeId = changes.Max(c => c.Id);
-                    var actions = AnalyzeRemoteChanges(db, serverScans, dbScans, false).ToList();
+                    List<ISyncAction> actions;
+                    try
+                    {
+                        actions = AnalyzeRemoteChanges(db, serverScans, dbScans, false).ToList();
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
                     lock (_queueManager.SyncLock)
                     {
                         List<ISyncAction> enqueuedActions = new List<ISyncAction>();
@@ -1152,8 +1161,8 @@ namespace Telratro.Business
             {
                 // Upload + local file delete
                 IFileSystemEntry oldFse = null;
-                // oldFse stays null when the old path is unknown to the database. The delete
-                // action is then built from a null entry.
+                // oldFse stays null when the old path is unknown to the database. Nothing is then
+                // on the server to delete, and only the upload is queued.
                 if (dbItem != null)
                 {
                     if (dbItem.IsDirectory)
@@ -1176,9 +1185,10 @@ namespace Telratro.Business
                 item.State = ItemState.None;
                 
                 var uploadAction = new UploadAction(item) { Cause = "File watcher notification (Moved to/from shared folder)" };
-                var deleteAction = new DeleteRemoteAction(CreateSyncItemFromLocalItem(oldFse, dbItem, e.OldName, false)) { Cause = "File watcher notification (Moved to/from shared folder)" };
+                var deleteAction = dbItem == null ? null : new DeleteRemoteAction(CreateSyncItemFromLocalItem(oldFse, dbItem, e.OldName, false)) { Cause = "File watcher notification (Moved to/from shared folder)" };
                 TryEnqueueAction(uploadAction);
-                TryEnqueueAction(deleteAction);
+                if (deleteAction != null)
+                    TryEnqueueAction(deleteAction);
             }
             else
             {
@@ -1874,7 +1884,8 @@ namespace Telratro.Business
                             // We have seen cases for which the hash are not sent by the server (SHS structure was moved to another SHS -> WHY ?)
                             // In this situation, a full hashes listing on server will be executed during the next synchro, our local hashes will be updated
                             // so we need to exclude such occurence to avoid an unnecessary and big download.
-                            if (!renaming || !HaveSameHashes(serverScanItem.Item, dbItem))
+                            bool serverSentHashes = serverScanItem.Item.MD5 != null || serverScanItem.Item.SHA1 != null;
+                            if (!renaming || serverSentHashes && !HaveSameHashes(serverScanItem.Item, dbItem))
                             {
                                 isModified = true;
                                 _log.DebugFormat("File or directory {0} has been modified on the server (server date more recent)", serverItem.RelativePath);

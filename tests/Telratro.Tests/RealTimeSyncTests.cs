@@ -69,6 +69,16 @@ namespace Telratro.Tests
             _app.WaitUntilIdle();
             Assert.Equal("from the other device", File.ReadAllText(Path.Combine(_app.SyncFolder, "shared", "remote.txt")));
 
+            // A rename that comes without hashes and with a newer date is no reason to download.
+            lock (_app.Server.Store.Sync)
+            {
+                var stored = _app.Server.Store.State.Items.Single(i => i.Id == file.Id);
+                stored.Md5 = stored.Sha1 = null;
+                stored.ModificationDate = stored.ModificationDate.AddMinutes(1);
+            }
+            while (_app.Operations.TryDequeue(out _))
+            {
+            }
             file.Name = "renamed.txt";
             other.RenameItem(file);
             var seed = other.GetItems(root).Single(i => i.Name == "seed.txt");
@@ -76,6 +86,7 @@ namespace Telratro.Tests
             _app.WaitUntilIdle();
 
             Assert.Equal(new[] { "desktop.ini", "shared", "shared/renamed.txt" }, _app.LocalPaths());
+            Assert.DoesNotContain(_app.Operations, h => h.ActionKind == SyncActionKind.Transfer);
             Assert.Equal(_app.ServerPaths(), _app.LocalPaths());
         }
 

@@ -75,6 +75,13 @@ namespace Telratro.Tests
             _app.LoginAndSync();
             Assert.Equal(AvailableMenuItems.None,
                 Send<AvailableMenuItemsRequest, AvailableMenuItemsResponse>(new AvailableMenuItemsRequest(new[] { InSyncFolder("team") })).AvailableMenuItems);
+
+            // A file that never reached the server, moved into the shared folder, is uploaded there.
+            _app.Write("what?.txt", "invalid name");
+            _app.WaitUntilIdle();
+            _app.Move("what?.txt", "team/what?.txt");
+            _app.WaitUntilIdle();
+            Assert.Contains(_app.SyncService.GetUnsyncedItems(), u => u.RelativePath == Path.Combine("team", "what?.txt"));
         }
 
         [Fact]
