@@ -104,9 +104,14 @@ namespace Telratro.Tests
             _app.LoginAndSync();
             string moved = Path.Combine(_app.Root, "moved-sync");
 
-            // As the settings screen saves a new folder.
+            // As the settings screen saves a new folder. A folder that already holds a file of
+            // the same name is refused, and both files stay as they were.
             var sync = _app.SyncService;
             sync.SuspendSync();
+            _app.Write(Path.Combine(_app.Root, "taken", "a.txt"), "mine");
+            Assert.ThrowsAny<Exception>(() => sync.MoveSyncFolder(Path.Combine(_app.Root, "taken")));
+            Assert.Equal("mine", File.ReadAllText(Path.Combine(_app.Root, "taken", "a.txt")));
+            Assert.Equal("a", File.ReadAllText(Path.Combine(_app.SyncFolder, "a.txt")));
             sync.MoveSyncFolder(moved);
             Service<ISettingsProvider>().SaveConnectedMembersInfo(sync.AccountInfo.UserId, moved);
             sync.NotifySettingsChanged();

@@ -313,6 +313,12 @@ namespace Telratro.FileSystem
 				}
 				else
 				{
+					// CopyTo overwrites, and the rollback deletes what it copied: a file already at
+					// the destination stops the move before it is touched.
+					if (_to.Exists())
+					{
+						throw new IOException($"The file '{_to.Path}' already exists");
+					}
 					if (_copy)
 					{
 						_from.CopyTo(_to.Path, false);
@@ -369,9 +375,9 @@ namespace Telratro.FileSystem
 					throw new InvalidOperationException("Already committed, can't commit again");
 				}
 
-				// A moved file is already gone from the source. Folders are only recreated at the
-				// destination, so the source copy still has to be removed.
-				if (_copy || _from is IDirectoryItem)
+				// A moved file is already gone from the source. Copied files and folders, which are
+				// only recreated at the destination, still have to be removed from the source.
+				if (_copy || _copied || _from is IDirectoryItem)
 				{
 					// delete the file even if it is read-only
 					_from.Attributes = _from.Attributes & ~FileAttributes.ReadOnly & ~FileAttributes.System;

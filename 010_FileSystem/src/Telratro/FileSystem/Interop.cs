@@ -123,8 +123,17 @@ namespace Telratro.FileSystem
             const int MAX_PATH = 260;
             var b = new StringBuilder(MAX_PATH);
 
+            // A return above the capacity is the size needed, terminator included, and the call
+            // is made again with a buffer of that size.
+            int length = GetLongPathName(fileName, b, b.Capacity);
+            if (length > b.Capacity)
+            {
+                b.Capacity = length;
+                length = GetLongPathName(fileName, b, b.Capacity);
+            }
+
             // A return of 0 means failure. A nonzero return is the length of the result.
-            if (GetLongPathName(fileName, b, b.Capacity) == 0)
+            if (length == 0)
             {
                 Marshal.ThrowExceptionForHR(GetHRForLastWin32Error());
             }
