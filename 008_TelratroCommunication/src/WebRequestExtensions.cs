@@ -24,7 +24,7 @@ namespace Telratro.Communication
         {
             // The blocking wait honours the timeout even when the underlying asynchronous call
             // would otherwise wait longer; null falls back to the request's own Timeout.
-            return AsyncToSyncWithTimeout(request.BeginGetRequestStream, request.EndGetRequestStream, millisecondsTimeout ?? request.Timeout);
+            return AsyncToSyncWithTimeout(request.BeginGetRequestStream, request.EndGetRequestStream, request.Abort, millisecondsTimeout ?? request.Timeout);
         }
 
         /// <summary>
@@ -45,21 +45,31 @@ namespace Telratro.Communication
         {
             // Only HttpWebRequest is accepted here, while the request-stream variant takes any
             // WebRequest.
-            return AsyncToSyncWithTimeout(request.BeginGetResponse, request.EndGetResponse, millisecondsTimeout ?? request.Timeout);
+            return AsyncToSyncWithTimeout(request.BeginGetResponse, request.EndGetResponse, request.Abort, millisecondsTimeout ?? request.Timeout);
         }
 
         /// <summary>
-        /// Turns a Begin/End pair into a blocking call that gives up after millisecondsTimeout; -1
-        /// (Timeout.Infinite) waits forever.
+        /// Turns a Begin/End pair into a blocking call that gives up after millisecondsTimeout, and
+        /// then aborts the request; -1 (Timeout.Infinite) waits forever.
         /// </summary>
-        private static T AsyncToSyncWithTimeout<T>(Func<AsyncCallback, object, IAsyncResult> begin, Func<IAsyncResult, T> end, int millisecondsTimeout)
+        private static T AsyncToSyncWithTimeout<T>(Func<AsyncCallback, object, IAsyncResult> begin, Func<IAsyncResult, T> end, Action abort, int millisecondsTimeout)
         {
             // No callback or state is passed; completion is observed only through the wait handle.
             IAsyncResult iar = begin(null, null);
             if (!iar.AsyncWaitHandle.WaitOne(millisecondsTimeout))
             {
+                // Aborting ends the pending operation and closes its connection; End is still
+                // called to release it, and what it gives (it came just in time) is disposed.
+                abort();
+                try
+                {
+                    (end(iar) as IDisposable)?.Dispose();
+                }
+                catch (WebException)
+                {
+                }
                 // Status Timeout lets callers treat this like a timeout raised by the framework
-                // itself. The pending operation is left running and End is never called for it.
+                // itself.
                 throw new WebException(new TimeoutException().Message, WebExceptionStatus.Timeout);
             }
             // End rethrows any failure of the asynchronous operation on the calling thread.

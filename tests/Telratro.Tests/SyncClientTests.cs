@@ -279,6 +279,20 @@ namespace Telratro.Tests
             _server.Stop();
             Assert.Throws<ConnectionLostException>(() => client.GetStorageInfo());
             Assert.Throws<ConnectionLostException>(() => client.GetStorageInfo());
+            // A server that takes the connection and never answers: the request gives up and closes it.
+            var silent = new TcpListener(IPAddress.Loopback, _port);
+            silent.Start();
+            client.RequestTimeout = TimeSpan.FromSeconds(1);
+            Assert.Throws<ConnectionLostException>(() => client.GetStorageInfo());
+            using (var socket = silent.AcceptSocket())
+            {
+                socket.ReceiveTimeout = 5000;
+                var buffer = new byte[4096];
+                while (socket.Receive(buffer) > 0)
+                {
+                }
+            }
+            silent.Stop();
             StartServer();
             client.GetStorageInfo();
             SpinWait.SpinUntil(() => restored == 1, TimeSpan.FromSeconds(5));
