@@ -12,6 +12,7 @@ namespace Telratro.UiServices
     public partial class DialogWindow : AppWindowBase, IWindow
     {
         private bool _isClosed;
+        private bool _hasBeenShown;
 
         public DialogWindow()
         {
@@ -31,6 +32,7 @@ namespace Telratro.UiServices
                 // Unsubscribing makes this handler react only to the first time the window becomes
                 // visible.
                 IsVisibleChanged -= DialogWindow_IsVisibleChanged;
+                _hasBeenShown = true;
                 // Toggling Topmost brings the window in front of others without leaving it always
                 // on top.
                 Topmost = true;
@@ -99,10 +101,10 @@ namespace Telratro.UiServices
         protected override void OnClosed(System.EventArgs e)
         {
             base.OnClosed(e);
+            _isClosed = true;
             if (!(DataContext is IDialogViewModel vm)) return;
             vm.CloseRequested -= ViewModelCloseRequested;
             vm.OnClosed(DialogResult);
-            _isClosed = true;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -129,11 +131,13 @@ namespace Telratro.UiServices
             if (_isClosed)
                 throw new System.InvalidOperationException("Cannot show a closed window");
 
+            // The first showing calls OnShow from the visibility handler.
+            var firstShow = !_hasBeenShown;
             Show();
 
             Activate();
 
-            if (DataContext is IDialogViewModel vm)
+            if (!firstShow && DataContext is IDialogViewModel vm)
             {
                 vm.OnShow();
             }
