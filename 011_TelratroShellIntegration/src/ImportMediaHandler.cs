@@ -145,15 +145,17 @@ namespace Telratro.ShellIntegration
 		{
 			try
 			{
-				var process = System.Diagnostics.Process.Start(_executablePath);
-				if (process != null)
+				using (var process = System.Diagnostics.Process.Start(_executablePath))
 				{
-					// Waits for the new process to become idle before the IPC attempts. The
-					// retries in HandleDrop still cover a slow start.
-					process.WaitForInputIdle();
-					return true;
+					if (process != null)
+					{
+						// Waits for the new process to become idle before the IPC attempts. The
+						// retries in HandleDrop still cover a slow start.
+						process.WaitForInputIdle();
+						return true;
+					}
+					return false;
 				}
-				return false;
 			}
 			catch
 			{
