@@ -1,4 +1,4 @@
-// Stand-in for the storage server that can't be had: the REST API that 008's SyncClient calls, over an
+// Stand-in for the storage server that can't be had: the REST API that Telratro.Communication's SyncClient calls, over an
 // HttpListener bound to 127.0.0.1, with the data kept by Store. Errors are an HTTP status plus the
 // header X-Error-Code (the ServerExceptionCode name) and a JSON body {code, entity, message}.
 using System;
