@@ -5,7 +5,6 @@ using System.Linq;
 
 using Telratro.Core.Business;
 using Telratro.Core.Messages;
-using Prt = Telratro.Localization.Protocol;
 using Res = Telratro.Localization.LocalizedStrings;
 using Telratro.ViewModel.UiServices;
 using Telratro.Utils;
