@@ -1,5 +1,3 @@
-using Telratro.Core.Business;
-
 namespace Telratro.Core.FileSystem
 {
 	public interface IFileSystem

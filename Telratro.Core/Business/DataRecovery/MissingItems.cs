@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using System.Dynamic;
-using System.Xml.Serialization;
-using Telratro.Core.Business.Configuration;
-using Telratro.Utils;
 
 namespace Telratro.Core.Business.DataRecovery
 {
