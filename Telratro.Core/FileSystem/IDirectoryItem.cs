@@ -34,7 +34,7 @@ namespace Telratro.Core.FileSystem
 		/// raises network timeout or connectivity level exception.
 		/// </summary>
 		/// <param name="newPath">The new location</param>
-		/// <returns>True is move was not attempted, succesful otherwise. Exception thrown on general or unknown error</returns>
+		/// <returns>True if the move succeeded but some sources could not be removed, false otherwise. Exception thrown on general or unknown error</returns>
 		bool MoveWithRollback(string newPath);
 	}
 }

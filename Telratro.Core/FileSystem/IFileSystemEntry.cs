@@ -4,7 +4,7 @@ using System.IO;
 namespace Telratro.Core.FileSystem
 {
 	/// <summary>
-	/// Interface representing an entity in a file system. An entity can a directory or a file.
+	/// Interface representing an entity in a file system. An entity can be a directory or a file.
 	/// </summary>
 	public interface IFileSystemEntry
 	{
@@ -87,7 +87,7 @@ namespace Telratro.Core.FileSystem
 		void CopyTo( string destination , bool showUI = false );
 
 		/// <summary>
-		/// Returns true if an UnAuthorizedAccessException occurs when trying to access
+		/// Returns true if an UnauthorizedAccessException occurs when trying to access
 		/// the entry information
 		/// </summary>
 		bool IsAccessDenied();
