@@ -5,7 +5,6 @@ using System.Linq;
 using Telratro.Core.Business;
 using Telratro.Core.Data;
 using Telratro.Utils;
-using Telratro.Utils.Collections;
 using Telratro.Utils.IO;
 
 namespace Telratro.Data

@@ -1,6 +1,5 @@
 using System.Data.SqlServerCe;
 using Telratro.Core.Data;
-using Telratro.Utils;
 
 namespace Telratro.Data
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Data.Common;
 using System.Data.SqlServerCe;
 using System.Diagnostics;
 using System.Linq;
@@ -9,7 +8,6 @@ using log4net;
 using Pri.LongPath;
 using Telratro.Core;
 using Telratro.Core.Data;
-using Telratro.Utils;
 using Telratro.Utils.Collections;
 using Telratro.Utils.Diagnostics;
 
