@@ -31,8 +31,7 @@ namespace Telratro.Data
 				.Select(m => new { m, attr = m.GetAttribute<UpgradeStepAttribute>(false) })
 				.Where(e => e.attr != null)
 				.OrderBy(e => e.attr.Version)
-				.Select(e => new { e, action = (UpgradeStepAction)Delegate.CreateDelegate(typeof(UpgradeStepAction), e.m) })
-				.Select(e => new UpgradeStep(e.e.attr.Version, e.action, e.e.attr.Description))
+				.Select(e => new UpgradeStep(e.attr.Version, (UpgradeStepAction)Delegate.CreateDelegate(typeof(UpgradeStepAction), e.m), e.attr.Description))
 				.ToList().AsReadOnly();
 		}
 
@@ -40,7 +39,7 @@ namespace Telratro.Data
 		{
 			var currentVersion = GetCurrentSchemaVersion(connection);
 			// Only steps above the stored version run, so a new database runs all steps from 1 and
-			// one at version 5 runs only 6 to 8.
+			// one at version 5 runs only 6 to 9.
 			foreach (var step in _upgradeSteps.Where(s => s.Version > currentVersion).OrderBy(s => s.Version))
 			{
 				try

@@ -16,8 +16,8 @@ namespace Telratro.Data
         public bool Get(string key)
         {
             // Id is the primary key, so the count is 0 or 1.
-            var x = QueryScalar<int>(Queries.NotificationRepository_Get, new {Key = key});
-            return x.HasValue && x.Value == 1;
+            var count = QueryScalar<int>(Queries.NotificationRepository_Get, new {Key = key});
+            return count.HasValue && count.Value == 1;
         }
 
         public void Set(string key)

@@ -33,7 +33,7 @@ namespace Telratro.Data
 		}
 
 		/// <summary>
-		/// A null transaction runs the statement on its own, outside any transaction.
+		/// A null transaction runs the statement in a transaction of its own.
 		/// </summary>
 		private void Add(ServerDirectoryChange change, SqlCeTransaction transaction)
 		{
