@@ -1,5 +1,4 @@
 using log4net;
-using Telratro.Core;
 using Telratro.Core.Communication;
 using Telratro.Core.Exceptions;
 using static Telratro.Core.Services;

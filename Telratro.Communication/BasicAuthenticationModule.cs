@@ -1,22 +1,8 @@
-using log4net;
-using Newtonsoft.Json;
-using Telratro.Core;
-using Telratro.Core.Communication;
-using Telratro.Core.Exceptions;
-using static Telratro.Core.Services;
-using Telratro.Utils;
 using Telratro.Utils.Collections;
-using Telratro.Utils.Net;
 using System;
 using System.Linq;
 using System.Net;
 using System.Text;
-using WebSocket4Net;
-
-internal class VersionInfo
-{
-	public const string Version = "5.1.1.0";
-}
 
 namespace Telratro.Communication
 {
