@@ -12,10 +12,6 @@ namespace Telratro.Communication
 
         // Server commands
         public const string Noop = "noop";
-        /// <summary>
-        /// Placeholders such as {id} must be replaced by the caller; the strings are not valid
-        /// paths as they stand.
-        /// </summary>
         public const string Test = "test";
 
         // Client commands
@@ -46,6 +42,10 @@ namespace Telratro.Communication
         public const string BanDevice = "account/device/ban";
 
         // Items
+        /// <summary>
+        /// Placeholders such as {id} must be replaced by the caller; the strings are not valid
+        /// paths as they stand.
+        /// </summary>
         public const string GetItems = "item/{parentId}/item";
         /// <summary>
         /// DownloadItem, DeleteItem, RenameItem, MoveItem and GetAccessLink share this path and

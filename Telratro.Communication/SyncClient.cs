@@ -583,9 +583,6 @@ namespace Telratro.Communication
 		}
 
 		/// <summary>
-		/// Asks for a version newer than this one; null when there is none. Works before login.
-		/// </summary>
-		/// <summary>
 		/// Asks the user for the proxy credentials (ProxyCredentialsPromptEventArgs) and saves them;
 		/// false when the prompt was cancelled.
 		/// </summary>
@@ -606,6 +603,9 @@ namespace Telratro.Communication
 			return true;
 		}
 
+		/// <summary>
+		/// Asks for a version newer than this one; null when there is none. Works before login.
+		/// </summary>
 		public SoftwareUpdateInfo CheckUpdate()
 		{
 			var dto = Call<ClientUpdateDTO>("GET", UpdatePath(RestRequests.CheckUpdate, SoftwareInfo.Version.ToString()), authenticate: false);
@@ -817,7 +817,7 @@ namespace Telratro.Communication
 				{
 					return default(T);
 				}
-				var text = OnNetwork((HttpWebRequest)null, () =>
+				var text = OnNetwork(null, () =>
 				{
 					using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
 					{
