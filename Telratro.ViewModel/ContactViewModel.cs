@@ -1,10 +1,7 @@
-using System.ComponentModel;
 using System.Linq;
 
 using Telratro.Core.Business;
-using Telratro.ViewModel;
 using Telratro.Utils;
-using Telratro.Utils.Reflection;
 
 namespace Telratro.ViewModel
 {

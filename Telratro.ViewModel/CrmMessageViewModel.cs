@@ -1,9 +1,6 @@
 using System.Windows.Input;
 
-using Telratro.Core.Messages;
 using Telratro.ViewModel.UiServices;
-using Telratro.Utils;
-using Telratro.Core.Business;
 
 namespace Telratro.ViewModel
 {

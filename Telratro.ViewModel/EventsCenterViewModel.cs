@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using Telratro.Localization;
-using Telratro.Utils;
 using Telratro.ViewModel.UiServices;
 
 namespace Telratro.ViewModel

@@ -1,5 +1,4 @@
 using Telratro.Core.Messages;
-using Telratro.Localization;
 using Telratro.Utils;
 using Telratro.Utils.Text;
 using Telratro.ViewModel.UiServices;

@@ -1,10 +1,8 @@
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
-using log4net;
 using Telratro.Core.Business;
 using Telratro.Core.Messages;
 using Telratro.Localization;

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Input;
-using log4net;
 using Telratro.Core;
 using Telratro.Core.Business;
-using Telratro.Core.Messages;
 using Telratro.Localization;
 using Telratro.Utils;
 using Telratro.Utils.Security;

@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using log4net;
 using Telratro.Utils;
 using Telratro.ViewModel.UiServices;
 

@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using log4net;
 using Telratro.Core;
 using Telratro.Localization;
 using Telratro.Utils;

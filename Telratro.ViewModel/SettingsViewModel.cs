@@ -6,8 +6,6 @@ using Telratro.Utils;
 using Telratro.Utils.IO;
 using Telratro.Utils.Text;
 using Telratro.Utils.Threading;
-using Telratro.ViewModel.UiServices;
-using JetBrains.Annotations;
 using Pri.LongPath;
 using System;
 using System.ComponentModel;

@@ -1,7 +1,5 @@
-using Telratro.Utils;
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using System.Windows.Input;
 using Telratro.Core;
 using Telratro.Core.Business;

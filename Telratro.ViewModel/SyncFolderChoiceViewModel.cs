@@ -1,11 +1,9 @@
 using System;
 using System.Windows.Input;
-using log4net;
 using Telratro.Core;
 using Telratro.Localization;
 using Telratro.Utils;
 using Telratro.Utils.Text;
-using Pri.LongPath;
 using Telratro.ViewModel.UiServices;
 using Path = Pri.LongPath.Path;
 

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
-using Telratro.Core.Business;
 using Telratro.Core.Messages;
 using Telratro.Localization;
 using Telratro.Utils;

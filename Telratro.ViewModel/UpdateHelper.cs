@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using log4net;
 using Telratro.Core;
 using Telratro.Core.Business;
 using Telratro.Core.Exceptions;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Telratro.Core;
 using Telratro.Core.Business;
 using Telratro.Core.Messages;
-using Telratro.Localization;
 using Telratro.ViewModel.UiServices;
 using Telratro.Utils;
 

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Input;
-using Telratro.Utils;
 
 namespace Telratro.ViewModel.UiServices
 {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using Telratro.Localization;
-using Telratro.Utils;
 
 namespace Telratro.ViewModel.UiServices
 {

@@ -1,9 +1,5 @@
 using System;
-using System.Diagnostics.CodeAnalysis;
 using System.Windows;
-using System.Windows.Interop;
-using System.Windows.Markup;
-using Telratro.Utils.Text;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxResult = System.Windows.MessageBoxResult;
 

@@ -1,5 +1,3 @@
-using System.Windows;
-
 namespace Telratro.ViewModel.UiServices
 {
     /// <summary>

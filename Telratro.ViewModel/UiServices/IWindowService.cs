@@ -1,6 +1,3 @@
-using System.Windows;
-using log4net;
-
 namespace Telratro.ViewModel.UiServices
 {
     /// <summary>
