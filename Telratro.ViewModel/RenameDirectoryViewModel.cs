@@ -18,9 +18,9 @@ namespace Telratro.ViewModel
     {
 
         #region Field
-        private Visibility _SPRenameDirectoryVisibility;
-        private Visibility _ActionButtonVisibility;
-        private TextBox _TbxDirectoryName;
+        private Visibility _renameDirectoryVisibility;
+        private Visibility _actionButtonVisibility;
+        private TextBox _tbxDirectoryName;
         private string _directoryName;
         private string _directoryPath;
         private ListChoice[] _languages;
@@ -52,11 +52,11 @@ namespace Telratro.ViewModel
         {
             get
             {
-                return _SPRenameDirectoryVisibility;
+                return _renameDirectoryVisibility;
             }
             set
             {
-                SetProperty(ref _SPRenameDirectoryVisibility, value);
+                SetProperty(ref _renameDirectoryVisibility, value);
             }
         }
 
@@ -64,11 +64,11 @@ namespace Telratro.ViewModel
         {
             get
             {
-                return _ActionButtonVisibility;
+                return _actionButtonVisibility;
             }
             set
             {
-                SetProperty(ref _ActionButtonVisibility, value);
+                SetProperty(ref _actionButtonVisibility, value);
             }
         }
 
@@ -76,11 +76,11 @@ namespace Telratro.ViewModel
         {
             get
             {
-                return _TbxDirectoryName;
+                return _tbxDirectoryName;
             }
             set
             {
-                SetProperty(ref _TbxDirectoryName, value);
+                SetProperty(ref _tbxDirectoryName, value);
             }
         }
 
@@ -222,7 +222,7 @@ namespace Telratro.ViewModel
                 Settings.SyncFolder = destination;
                 SettingsProvider.SaveSettings();
             }
-            Synchonize();
+            Synchronize();
         }
         private void BrowseDirectoryPath()
         {
@@ -255,10 +255,10 @@ namespace Telratro.ViewModel
                 SettingsProvider.UpdatePathOfConnectedMembersInfo(Settings.UserId, directory);
                 Settings.SyncFolder = directory;
                 SettingsProvider.SaveSettings();
-                Synchonize();
+                Synchronize();
             }
         }
-        private void Synchonize()
+        private void Synchronize()
         {
             // Navigate first, then initialise, so the login view is in place when the sync
             // restarts.
