@@ -415,14 +415,10 @@ public ListChoice[] Languages
 
 private ListChoice[] LoadLanguages()
 {
-	var cultures = CultureService.AvailableCultures;
-
-	var ret = cultures
+	return CultureService.AvailableCultures
 		.OrderBy(c => c.NativeName)
 		.Select(c => new ListChoice(c, c.NativeName.Capitalize()))
 		.ToArray();
-
-	return ret;
 }
 
 public string AppVersion
@@ -453,7 +449,7 @@ public bool CanShowEncryptionKey
 			return false;
 		}
 
-		if (SyncService.AccountInfo?.SecurityType != Core.Business.SecurityType.E2E)
+		if (SyncService.AccountInfo?.SecurityType != SecurityType.E2E)
 		{
 			return false;
 		}
@@ -549,15 +545,15 @@ public ICommand ShowEncryptionKeyCommand
 
 private void ShowEncryptionKey()
 {
-	var dvm = new PasswordPromptViewModel()
+	var passwordPrompt = new PasswordPromptViewModel()
 	{
 		Prompt = LocalizedStrings.EnterPasswordToShowEncryptionKeyPrompt,
 	};
 
-	var result = DialogService.ShowDialog(dvm);
+	var result = DialogService.ShowDialog(passwordPrompt);
 	if (result == true)
 	{
-		if (dvm.Password == Settings.Password)
+		if (passwordPrompt.Password == Settings.Password)
 		{
 			EncryptionKey = Settings.EncryptionKey;
 		}
