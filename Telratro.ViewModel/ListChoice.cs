@@ -34,11 +34,11 @@ namespace Telratro.ViewModel
         /// </summary>
         public static ListChoice[] GetChoicesForEnum<TEnum>(bool sortByText = false, bool prependEmpty = false)
         {
-            var choices = Enum.GetNames(typeof(TEnum))
-                .Select(n => new { n, value = (TEnum)Enum.Parse(typeof(TEnum), n) })
-                .Select(c => new { c, resourceKey = string.Format("{0}_{1}", typeof(TEnum).Name, c.n) })
-                .Select(c => new { c, text = LocalizationHelper.GetString(c.resourceKey) ?? string.Format("[{0}]", c.resourceKey) })
-                .Select(c => new ListChoice(c.c.c.value, c.text));
+            var choices = from n in Enum.GetNames(typeof(TEnum))
+                          let value = (TEnum)Enum.Parse(typeof(TEnum), n)
+                          let resourceKey = string.Format("{0}_{1}", typeof(TEnum).Name, n)
+                          let text = LocalizationHelper.GetString(resourceKey) ?? string.Format("[{0}]", resourceKey)
+                          select new ListChoice(value, text);
             if (sortByText)
                 choices = choices.OrderBy(lc => lc.Text);
             if (prependEmpty)
