@@ -40,7 +40,7 @@ namespace Telratro.ViewModel
         {
             this._items = e.Items;
             // SharedItems mirrors _items one to one; RemoveItem keeps both lists in step.
-            this._sharedItems = Enumerable.Select(this._items, i => new SharedItemViewModel(i)).ToObservableCollection();
+            this._sharedItems = this._items.Select(i => new SharedItemViewModel(i)).ToObservableCollection();
             var context = this.SyncService.AccountInfo;
             // Default subject and body are formatted from the account info.
             this._subject = Res.ShareByEmailDefaultSubjectFormat.Format(context);
@@ -162,7 +162,7 @@ namespace Telratro.ViewModel
             {
                 // Items are matched by Id. The view model is removed even when no matching item is
                 // found.
-                var item = Enumerable.FirstOrDefault(this._items, i => i.Id == vm.Id);
+                var item = this._items.FirstOrDefault(i => i.Id == vm.Id);
 
                 if (item != null)
                     this._items.Remove(item);
@@ -180,8 +180,7 @@ namespace Telratro.ViewModel
         /// </summary>
         private bool CanSend()
         {
-            var tmp = Errors;
-            return tmp == null || tmp.Error.IsNullOrEmpty();
+            return Errors == null || Errors.Error.IsNullOrEmpty();
         }
 
         private void Send()

@@ -349,7 +349,7 @@ namespace Telratro.ViewModel
 
         private void OpenAppData()
         {
-            ShellService.Run(Telratro.Core.SoftwareInfo.AppDataPath.EnsureFinalSeparator());
+            ShellService.Run(SoftwareInfo.AppDataPath.EnsureFinalSeparator());
         }
 
         public void Quit()
@@ -365,7 +365,7 @@ namespace Telratro.ViewModel
 
         #endregion Event handlers
 
-        #region ISNavigationService implementation
+        #region INavigationService implementation
 
         /// <summary>
         /// Only a non-null current screen is pushed, so history never holds null.
@@ -396,7 +396,7 @@ namespace Telratro.ViewModel
             _history.Clear();
         }
 
-        #endregion ISNavigationService implementation
+        #endregion INavigationService implementation
 
         #region Private Methods
 
@@ -711,7 +711,7 @@ namespace Telratro.ViewModel
             if (e.State == Core.Messages.FileImportProgressState.Active)
             {
                 var vm = new FileImportProgressViewModel(e);
-                var progressWindow = DialogService.Show(vm);
+                DialogService.Show(vm);
             }
         }
 

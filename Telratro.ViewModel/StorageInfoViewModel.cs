@@ -227,14 +227,13 @@ namespace Telratro.ViewModel
 
         private static ByteSizeFormatter GetByteSizeFormatter()
         {
-            var formatter = new ByteSizeFormatter
-                            {
-                                ByteSymbol = LocalizedStrings.ByteSymbol,
-                                ByteWord = LocalizedStrings.ByteWord,
-                                BytesWord = LocalizedStrings.BytesWord,
-                                DecimalPlaces = 1
-                            };
-            return formatter;
+            return new ByteSizeFormatter
+                   {
+                       ByteSymbol = LocalizedStrings.ByteSymbol,
+                       ByteWord = LocalizedStrings.ByteWord,
+                       BytesWord = LocalizedStrings.BytesWord,
+                       DecimalPlaces = 1
+                   };
         }
 
         #endregion
