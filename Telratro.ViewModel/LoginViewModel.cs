@@ -632,16 +632,16 @@ namespace Telratro.ViewModel
 					return TaskHelper.FromResult(false);
 
 				Action userActionToDo;
-				Task<bool> fromResult;
+				Task<bool> result;
 				
 				if (info.ForceUpdate)
 				{
 					userActionToDo = () => ServiceLocator.Instance.GetService<IWindowService>().Restore();
-					fromResult = TaskHelper.FromResult(true);
+					result = TaskHelper.FromResult(true);
 				}
 				else
 				{
-					fromResult = TaskHelper.FromResult(false);
+					result = TaskHelper.FromResult(false);
 					userActionToDo = () =>
 					                   {
 					                   	string message = UpdateHelper.GetUpdateAvailableMessage(info, true);
@@ -655,7 +655,7 @@ namespace Telratro.ViewModel
 				string notificationText = UpdateHelper.GetUpdateAvailableMessage(info, false);
 				_loginViewModel.NotificationService.Notify(notificationText, NotificationType.Info, null, true, userActionToDo, null, 10000);
 
-				return fromResult;
+				return result;
 			}
 
 			public void ShowDownloadProgress(SoftwareUpdateInfo info)

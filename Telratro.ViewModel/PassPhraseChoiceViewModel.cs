@@ -255,12 +255,12 @@ namespace Telratro.ViewModel
                     var numLetters = numLowCaseChars + numUpCaseChars;
 
                     var numDigits = stats[CharCategory.Digit];
-                    var numAccentuedChars = stats[CharCategory.Accentuated];
+                    var numAccentedChars = stats[CharCategory.Accentuated];
 
                     // Accented characters count toward the second group alongside digits. For
                     // example, "abcdefghij" has no digit or accent and is rejected however long it
                     // is.
-                    if (numLetters == 0 || numDigits + numAccentuedChars == 0)
+                    if (numLetters == 0 || numDigits + numAccentedChars == 0)
                     {
                         // Policy #3 - Must contain a mix of characters from both groups (letters and digits)
                         strength = PasswordStrength.Weak;
