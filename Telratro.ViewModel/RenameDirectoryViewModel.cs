@@ -30,7 +30,7 @@ namespace Telratro.ViewModel
         #region C'tor
         public RenameDirectoryViewModel()
         {
-            Language = CultureService.GetCurrentCulture;
+            Language = CultureService.PreferredCulture;
             DirectoryName = new DirectoryInfo(Settings.SyncFolder).Name;
             // Keeps everything up to and including the last backslash, e.g. "C:\Users\x\Sync"
             // gives "C:\Users\x\", so DirectoryPath + DirectoryName is again a full path.
@@ -112,7 +112,7 @@ namespace Telratro.ViewModel
         {
             get
             {
-                return _languages ?? (_languages = CultureService.LoadLanguages);
+                return _languages ?? (_languages = CultureService.Languages);
             }
         }
 

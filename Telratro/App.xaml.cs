@@ -68,7 +68,7 @@ namespace Telratro
             locator.Register<IClipboardService>(new ClipboardService());
             var cultureService = new CultureService();
             locator.Register<ICultureService>(cultureService);
-            cultureService.CurrentCulture = cultureService.GetCurrentCulture;
+            cultureService.CurrentCulture = cultureService.PreferredCulture;
             _trayIcon = (TaskbarIcon)FindResource("TrayIcon");
             locator.Register<INotificationService>(new NotificationService(_trayIcon));
             locator.Register<IOAuthUIHandler>(new OAuthUIHandler());

@@ -12,8 +12,8 @@ namespace Telratro.ViewModel.UiServices
 
         CultureInfo CurrentCulture { get; set; }
 
-        ListChoice[] LoadLanguages { get; }
+        ListChoice[] Languages { get; }
 
-        CultureInfo GetCurrentCulture { get; }
+        CultureInfo PreferredCulture { get; }
     }
 }

@@ -45,13 +45,13 @@ namespace Telratro.UiServices
             }
         }
 
-        public ListChoice[] LoadLanguages
+        public ListChoice[] Languages
         {
             // Sorted by native name, with names capitalized for display.
             get { return AvailableCultures.OrderBy(c => c.NativeName).Select(c => new ListChoice(c, c.NativeName.Capitalize())).ToArray(); }
         }
 
-        public CultureInfo GetCurrentCulture
+        public CultureInfo PreferredCulture
         {
             get
             {
