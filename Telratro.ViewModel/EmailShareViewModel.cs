@@ -116,7 +116,6 @@ namespace Telratro.ViewModel
         public bool CanBeSharedFolder { get { return this.Items.Count == 1 && this.Items[0].IsDirectory; } }
 
         public bool NotifyOnFileAdded
-
         {
             get { return this._notifyOnFileAdded; }
             set { this.SetProperty(ref this._notifyOnFileAdded, value); }

@@ -505,9 +505,9 @@ namespace Telratro.ViewModel
                                 string current = progress.CurrentTransfer;
                                 // The string is non-empty here, but TransferProgress itself can be
                                 // null, as the check above shows; then no percentage is shown.
-                                double? cp = progress.TransferProgress?.CurrentProgress;
-                                if (cp != null)
-                                    current += string.Format(" ({0:P0})", cp);
+                                double? currentProgress = progress.TransferProgress?.CurrentProgress;
+                                if (currentProgress != null)
+                                    current += string.Format(" ({0:P0})", currentProgress);
 
                                 lines.Add(current);
                             }
@@ -745,7 +745,7 @@ namespace Telratro.ViewModel
             NotificationService.Notify(text);
         }
 
-        #endregion Event handlers
+        #endregion Private Methods
 
         #region Helper classes
 
