@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Telratro.Utils.Security;
 using System.Xml;
 using System.Xml.Linq;
@@ -12,7 +14,7 @@ namespace InitSettings
         static int Main(string[] args)
         {
             // Unlike the named options, "/?" is matched exactly and case-sensitively.
-            if ( args.Contains("/?"))
+            if (args.Contains("/?"))
             {
                 PrintUsage();
                 return 0;
@@ -31,36 +33,31 @@ namespace InitSettings
             string key = GetCommandLineParam(args, "/key");
             string dir = GetCommandLineParam(args, "/dir");
 
-            var elements  = new System.Collections.Generic.List<XElement>();
+            var elements = new List<XElement>();
 
             // An option that isn't given adds no element, so "/file" alone writes an empty
             // Settings root.
             if (url != null)
             {
-                    var urlElem = new XElement("ServerUri", url);
-                    elements.Add(urlElem);
+                elements.Add(new XElement("ServerUri", url));
             }
             if (userName != null)
             {
-                var userElem = new XElement("Email", userName);
-                elements.Add(userElem);
+                elements.Add(new XElement("Email", userName));
             }
             if (password != null)
             {
                 // Invalid base64 throws here, before the file is opened, so an existing settings
                 // file is left untouched.
-                var passwordElem = new XElement("Password", DataProtection.Protect(Base64Decode(password)));
-                elements.Add(passwordElem);
+                elements.Add(new XElement("Password", DataProtection.Protect(Base64Decode(password))));
             }
             if (key != null)
             {
-                var encryptionKeyElem = new XElement("EncryptionKey", DataProtection.Protect(Base64Decode(key)));
-                elements.Add(encryptionKeyElem);
+                elements.Add(new XElement("EncryptionKey", DataProtection.Protect(Base64Decode(key))));
             }
             if (dir != null)
             {
-                var dirElem = new XElement("SyncFolder", dir);
-                elements.Add(dirElem);
+                elements.Add(new XElement("SyncFolder", dir));
             }
             XDocument xDocument = new XDocument(new XElement("Settings", elements));
 
@@ -77,8 +74,8 @@ namespace InitSettings
                 fileStream.SetLength(0);
                 using (var w = XmlWriter.Create(fileStream, settings))
                 {
-                    xDocument.Save(w);   
-                }   
+                    xDocument.Save(w);
+                }
             }
 
             return 0;
@@ -87,17 +84,17 @@ namespace InitSettings
         private static string Base64Decode(string s)
         {
             if (s == null) return null;
-            var bytes = System.Convert.FromBase64String(s);
-            return  System.Text.Encoding.UTF8.GetString(bytes);
+            var bytes = Convert.FromBase64String(s);
+            return Encoding.UTF8.GetString(bytes);
         }
 
-        static string GetCommandLineParam(string[] args, string name,  bool ignoreCase = true)
+        static string GetCommandLineParam(string[] args, string name, bool ignoreCase = true)
         {
-            StringComparison cmp = ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture;
+            StringComparison comparison = ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture;
             for (int i = 0; i < args.Length; i++)
             {
                 // The first match wins. A flag given last has no value and counts as absent.
-                if (string.Equals(args[i], name, cmp) && i + 1 < args.Length)
+                if (string.Equals(args[i], name, comparison) && i + 1 < args.Length)
                     return args[i + 1];
             }
             return null;
@@ -105,13 +102,13 @@ namespace InitSettings
 
         static void PrintUsage()
         {
-            System.Console.WriteLine("Usage: InitSettings /file filename [options]");
-            System.Console.WriteLine("Options:");
-            System.Console.WriteLine("  /url url           : Server URL (e.g. https://www.storage-portal.example/home/");
-            System.Console.WriteLine("  /user userName     : User name");
-            System.Console.WriteLine("  /pwd password      : Password (base64 encoded)");
-            System.Console.WriteLine("  /key encryptionKey : Custom encryption key (base64 encoded)");
-            System.Console.WriteLine("  /dir syncDir       : Sync directory");
+            Console.WriteLine("Usage: InitSettings /file filename [options]");
+            Console.WriteLine("Options:");
+            Console.WriteLine("  /url url           : Server URL (e.g. https://www.storage-portal.example/home/");
+            Console.WriteLine("  /user userName     : User name");
+            Console.WriteLine("  /pwd password      : Password (base64 encoded)");
+            Console.WriteLine("  /key encryptionKey : Custom encryption key (base64 encoded)");
+            Console.WriteLine("  /dir syncDir       : Sync directory");
         }
     }
 }
