@@ -73,9 +73,9 @@ namespace RegisterShellExt
 
         static void RestartExplorer()
         {
-            Process[] explorerProc = Process.GetProcessesByName("explorer");
+            Process[] explorerProcesses = Process.GetProcessesByName("explorer");
             Console.Write("Killing Explorer... ");
-            foreach (Process p in explorerProc)
+            foreach (Process p in explorerProcesses)
             {
                 // Kill is asynchronous; waiting for each exit makes sure the later process check
                 // does not still see the old shell.
@@ -93,7 +93,7 @@ namespace RegisterShellExt
             else
             {
                 Console.Write("Starting explorer... ");
-                _ = Process.Start("explorer");
+                Process.Start("explorer");
                 Console.WriteLine("Done");
             }
         }
