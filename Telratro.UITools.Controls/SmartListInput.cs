@@ -235,17 +235,17 @@ namespace Telratro.UITools.Controls
                 RemoveItem(container.Item);
             }
 
-            var run2 = GetCurrentRun();
-            if (run2 == null)
+            var run = GetCurrentRun();
+            if (run == null)
             {
                 return;
             }
 
             // Suggestions are requested only once the current run reaches SuggestionInputLength
             // characters (3 by default). Shorter text closes the popup.
-            if (run2.Text.Length >= SuggestionInputLength)
+            if (run.Text.Length >= SuggestionInputLength)
             {
-                ShowSuggestions(run2);
+                ShowSuggestions(run);
             }
             else
             {
@@ -269,7 +269,7 @@ namespace Telratro.UITools.Controls
             // Tab, Return and Space act as separators only when their character is in Separators.
             // Otherwise they reach the RichTextBox as normal input.
             if (e.Key == Key.Tab && Separators.Contains('\t')
-                || (e.Key == Key.Return || e.Key == Key.Return) && Separators.Contains('\n')
+                || e.Key == Key.Return && Separators.Contains('\n')
                 || e.Key == Key.Space && Separators.Contains(' '))
             {
                 e.Handled = true;
@@ -438,7 +438,7 @@ namespace Telratro.UITools.Controls
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
             base.OnItemsChanged(e);
-                
+
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
@@ -576,7 +576,7 @@ namespace Telratro.UITools.Controls
             // siblings once it is out of the paragraph.
             var next = container.NextInline;
 
-// remove container from paragraph
+            // remove container from paragraph
             _paragraph.Inlines.Remove(container);
             // ...from list
             _containers.Remove(container);
@@ -614,7 +614,7 @@ namespace Telratro.UITools.Controls
             _paragraph.Inlines.Clear(); // to remove empty inlines we simply clear the paragraph
             PopulateItems(Items, 0);
         }
-        
+
         private static bool IsSeparator(Inline inline)
         {
             var run = inline as Run;
@@ -674,15 +674,14 @@ namespace Telratro.UITools.Controls
             _suggestionsPopup = new Popup
             {
                 Placement = PlacementMode.Bottom,
-
-                Child = _suggestionsBox, 
+                Child = _suggestionsBox,
                 AllowsTransparency = false
             };
         }
 
         private void SuggestionsBoxKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 ValidateSuggestion(_suggestionsBox.SelectedItem);
                 e.Handled = true;
