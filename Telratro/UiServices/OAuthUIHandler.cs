@@ -1,6 +1,5 @@
 using System;
 using Telratro.Core.Communication;
-using Telratro.UiServices;
 using Telratro.Utils;
 using Telratro.View;
 using Telratro.ViewModel.UiServices;
