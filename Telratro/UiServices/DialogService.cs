@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Data;
 using Telratro.UITools.Dialog;
 using Telratro.UITools.Extensions;
-using Telratro.UiServices;
 using Telratro.Utils;
-using Telratro.Utils.Collections;
-using Telratro.Localization;
 using Telratro.ViewModel;
 using Telratro.ViewModel.UiServices;
 
@@ -74,10 +72,6 @@ namespace Telratro.UiServices
                 PushTopWindow(w);
                 return w.ShowDialog();
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
                 // Popped in finally so the stack stays balanced even when ShowDialog throws.
@@ -107,20 +101,20 @@ namespace Telratro.UiServices
                 bool? result = null;
                 // A ref parameter cannot be captured by a lambda, so the path goes through a local
                 // and is copied back.
-                string path2 = path;
-                Application.Current.Dispatcher.Invoke(() => result = PickFolder(ref path2, title, caption, 
+                string pathCopy = path;
+                Application.Current.Dispatcher.Invoke(() => result = PickFolder(ref pathCopy, title, caption, 
                     rootFolder, showNewFolderButton, showEditBox));
-                path = path2;
+                path = pathCopy;
                 return result;
             }
-            FolderBrowser tp = new FolderBrowser();
-            tp.RootFolder = rootFolder;
+            FolderBrowser folderBrowser = new FolderBrowser();
+            folderBrowser.RootFolder = rootFolder;
             if (!string.IsNullOrEmpty(title))
-                tp.Title = title;
-            tp.Caption = caption;
-            tp.InitialPath = path;
-            tp.ShowNewFolderButton = showNewFolderButton;
-            tp.ShowEditBox = showEditBox;
+                folderBrowser.Title = title;
+            folderBrowser.Caption = caption;
+            folderBrowser.InitialPath = path;
+            folderBrowser.ShowNewFolderButton = showNewFolderButton;
+            folderBrowser.ShowEditBox = showEditBox;
 
             Window topWindow = GetTopWindow();
             IntPtr ownerHandle = IntPtr.Zero;
@@ -128,16 +122,16 @@ namespace Telratro.UiServices
             if (topWindow != null && topWindow.IsVisible)
                 ownerHandle = topWindow.GetHwnd();
 
-            bool? res = tp.ShowDialog(ownerHandle);
+            bool? res = folderBrowser.ShowDialog(ownerHandle);
             // The path is left as passed unless the user confirms a folder.
             if (res == true)
             {
-                path = tp.SelectedPath;
+                path = folderBrowser.SelectedPath;
             }
             return res;
         }
 
-        private DialogWindow GetWindow(IDialogViewModel viewModel, bool makeChildOfTopwindow)
+        private DialogWindow GetWindow(IDialogViewModel viewModel, bool makeChildOfTopWindow)
         {
             DialogWindow w = new DialogWindow { DataContext = viewModel };
             
@@ -145,18 +139,18 @@ namespace Telratro.UiServices
             // user resizing is written back. Fixed-size dialogs size to their content.
             if (viewModel.ResizeMode.In(ResizeMode.CanResize, ResizeMode.CanResizeWithGrip))
             {
-                w.SetBinding(FrameworkElement.WidthProperty, new System.Windows.Data.Binding("Width") { Mode = System.Windows.Data.BindingMode.TwoWay });
-                w.SetBinding(FrameworkElement.HeightProperty, new System.Windows.Data.Binding("Height") { Mode = System.Windows.Data.BindingMode.TwoWay });
+                w.SetBinding(FrameworkElement.WidthProperty, new Binding("Width") { Mode = BindingMode.TwoWay });
+                w.SetBinding(FrameworkElement.HeightProperty, new Binding("Height") { Mode = BindingMode.TwoWay });
             }
             else
             {
                 w.SizeToContent = SizeToContent.WidthAndHeight;
             }
-            if (makeChildOfTopwindow)
+            if (makeChildOfTopWindow)
             {
-                Window tw = GetTopWindow();
-                if (tw != null && tw.IsVisible)
-                    w.Owner = tw;
+                Window topWindow = GetTopWindow();
+                if (topWindow != null && topWindow.IsVisible)
+                    w.Owner = topWindow;
             }
             return w;
         }
