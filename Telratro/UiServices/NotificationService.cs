@@ -1,10 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls.Primitives;
-using System.Windows.Threading;
 using Hardcodet.Wpf.TaskbarNotification;
 using Telratro.Core;
-using Telratro.UiServices;
+using Telratro.Core.Data;
 using Telratro.Utils;
 using Telratro.View;
 using Telratro.ViewModel.UiServices;
@@ -19,7 +18,7 @@ namespace Telratro.UiServices
     {
         private readonly TaskbarIcon _taskBarIcon;
         private readonly ISettingsProvider _settingsProvider;
-        private readonly Core.Data.IDatabaseFactory _dbFactory;
+        private readonly IDatabaseFactory _dbFactory;
         private Action _balloonShownHandler;
         private Action _balloonCloseAction;
         private Action _balloonClickAction;
@@ -29,7 +28,7 @@ namespace Telratro.UiServices
         {
             _taskBarIcon = taskBarIcon;
             _settingsProvider = ServiceLocator.Instance.GetService<ISettingsProvider>();
-            _dbFactory = ServiceLocator.Instance.GetService<Core.Data.IDatabaseFactory>();
+            _dbFactory = ServiceLocator.Instance.GetService<IDatabaseFactory>();
 
             _taskBarIcon.TrayBalloonTipShown += TrayBalloonTipShown;
             _taskBarIcon.TrayBalloonTipClosed += TrayBalloonTipClosed;
@@ -85,18 +84,18 @@ namespace Telratro.UiServices
             _balloonCloseAction = closeAction;
             if (_taskBarIcon.SupportsCustomToolTips)
             {
-                var ev = new CustomBalloon() { Title = title, Text = text, Type = type };
-                ev.ClosedByUser += TrayBalloonTipClosed;
-                ev.Clicked += TrayBalloonTipClicked;
+                var balloon = new CustomBalloon() { Title = title, Text = text, Type = type };
+                balloon.ClosedByUser += TrayBalloonTipClosed;
+                balloon.Clicked += TrayBalloonTipClicked;
                 // The custom balloon closes after 5000 ms unless a timeout is given. The system
                 // balloon path does not use timeout.
-                _taskBarIcon.ShowCustomBalloon(ev, PopupAnimation.Fade, timeout ?? 5000);
+                _taskBarIcon.ShowCustomBalloon(balloon, PopupAnimation.Fade, timeout ?? 5000);
             }
             else
             { 
                 // This cast relies on NotificationType values matching BalloonIcon values one to
                 // one.
-                var balloonIcon = (Hardcodet.Wpf.TaskbarNotification.BalloonIcon)type;
+                var balloonIcon = (BalloonIcon)type;
                 _taskBarIcon.ShowBalloonTip(title, text, balloonIcon);
             }
         }
