@@ -1,5 +1,3 @@
-using Telratro.Localization;
-
 namespace Telratro
 {
     public enum ErrorReason

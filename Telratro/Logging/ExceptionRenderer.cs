@@ -11,12 +11,12 @@ namespace Telratro.Logging
         #region IObjectRenderer Members
 
         public void RenderObject(RendererMap rendererMap, object obj, TextWriter writer)
-		{
+        {
             _defaultRenderer.RenderObject(rendererMap, obj, writer);
             // The cast assumes this renderer is registered only for Exception types. Any other
             // object throws InvalidCastException.
             PrintExceptionData((Exception) obj, writer);
-		}
+        }
         #endregion
 
         private static void PrintExceptionData(Exception ex, TextWriter writer)

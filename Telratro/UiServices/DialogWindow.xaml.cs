@@ -1,7 +1,6 @@
+using System;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
-
 using Telratro.ViewModel.UiServices;
 
 namespace Telratro.UiServices
@@ -63,14 +62,14 @@ namespace Telratro.UiServices
         {
             // CloseRequested may be raised off the UI thread, so the call is re-run synchronously
             // on the dispatcher.
-            if(!Dispatcher.CheckAccess())
+            if (!Dispatcher.CheckAccess())
             {
                 Dispatcher.Invoke(() => ViewModelCloseRequested(sender, e));
                 return;
             }
             // Setting DialogResult closes a modal window and becomes the ShowDialog return value.
             // WPF throws if it is set on a window not shown modally.
-            if (IsModal 
+            if (IsModal
                 && e.DialogResult.HasValue)
             {
                 DialogResult = e.DialogResult;
@@ -98,7 +97,7 @@ namespace Telratro.UiServices
             vm.OnClosing(DialogResult, e);
         }
 
-        protected override void OnClosed(System.EventArgs e)
+        protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
             _isClosed = true;
@@ -129,7 +128,7 @@ namespace Telratro.UiServices
         {
             // A closed WPF window cannot be shown again.
             if (_isClosed)
-                throw new System.InvalidOperationException("Cannot show a closed window");
+                throw new InvalidOperationException("Cannot show a closed window");
 
             // The first showing calls OnShow from the visibility handler.
             var firstShow = !_hasBeenShown;

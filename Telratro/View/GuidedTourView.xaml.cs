@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Telratro.ViewModel;
 using Telratro.UITools.Converters;
-
 
 namespace Telratro.View
 {

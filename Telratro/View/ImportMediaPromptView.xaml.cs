@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Telratro.ViewModel;
 using Telratro.UITools.Converters;
 
 namespace Telratro.View

@@ -8,7 +8,7 @@ namespace Telratro.View
     /// <summary>
     /// Interaction logic for SettingsView.xaml
     /// </summary>
-    public partial class SettingsView : System.Windows.Controls.UserControl
+    public partial class SettingsView : UserControl
     {
         public SettingsView()
         {
