@@ -53,17 +53,17 @@ namespace Telratro.Business
                     var renameAction = (RenameOrMoveRemoteAction)action;
                     // Looks for the latest queued rename whose destination is this rename's old
                     // path. That is a chained rename, and its known Id can be reused.
-                    var aremoved = _actions.OfType<RenameOrMoveRemoteAction>().LastOrDefault(a => PathHelper.PathComparer.Equals(renameAction.OldRelativePath, a.Item.RelativePath));
-                    if (aremoved != null && aremoved.Item.Id > 0)
+                    var chainedRename = _actions.OfType<RenameOrMoveRemoteAction>().LastOrDefault(a => PathHelper.PathComparer.Equals(renameAction.OldRelativePath, a.Item.RelativePath));
+                    if (chainedRename != null && chainedRename.Item.Id > 0)
                     {
-                        renameAction.Item.Id = aremoved.Item.Id;
+                        renameAction.Item.Id = chainedRename.Item.Id;
                     }
                     else {
                         // No Id is known, so the rename itself is discarded. Pending uploads at
                         // the old path are redirected to the new name and parent so they still
                         // land in the right place.
-                        var actiontorename = _actions.Nodes().Where(node => (PathHelper.PathComparer.Equals(renameAction.OldRelativePath, node.Value.Item.RelativePath)) && node.Value is UploadAction).Select(node => (UploadAction)node.Value).ToList();
-                        foreach (UploadAction a in actiontorename)
+                        var uploadsToRedirect = _actions.Nodes().Where(node => (PathHelper.PathComparer.Equals(renameAction.OldRelativePath, node.Value.Item.RelativePath)) && node.Value is UploadAction).Select(node => (UploadAction)node.Value).ToList();
+                        foreach (UploadAction a in uploadsToRedirect)
                         {
                             a.UpdateNameAndParent(action.Item.Name, action.Item.RelativePath, action.Item.ParentId);
                             a.RetryTime = null; // we also need to remove retry action because it will be executed sooner otherwise
@@ -102,27 +102,27 @@ namespace Telratro.Business
                 }
                 // We currently only take the last action into account
                 var prev = previousActions.Last();
-                var action2 = prev.Value;
+                var queuedAction = prev.Value;
 
-                if ((action.Kind == SyncActionKind.Transfer) && (action2.Kind == SyncActionKind.Transfer))
+                if ((action.Kind == SyncActionKind.Transfer) && (queuedAction.Kind == SyncActionKind.Transfer))
                 {
                     // new action is a transfer and we already have one planned too !
                     // Do we want to have incoming/outgoing ? or just one transfer action and the
                     // SyncResolution is done later ? The good aspect of the 2 actions system is : easier for testingà
 
-                    if (action2.Direction != action.Direction) {  // opposite direction
+                    if (queuedAction.Direction != action.Direction) {  // opposite direction
                                                                   //conflicting situation !
                                                                   // what if both files are similar ?
 
-                        if (SyncItemEqualityComparer.Default.Equals(action.Item, action2.Item))
+                        if (SyncItemEqualityComparer.Default.Equals(action.Item, queuedAction.Item))
                         {
                             // both files are the same, we can just let go
-                            var instruction = action2.Item;
+                            var queuedItem = queuedAction.Item;
                             // Keeps a known remote Id when the queued item never had one.
                             // Replacing the queued step with the no-op would otherwise lose it.
-                            if (instruction.Id == 0) instruction.Id = action.Item.Id;
+                            if (queuedItem.Id == 0) queuedItem.Id = action.Item.Id;
 
-                            action = new NoopAction(instruction);
+                            action = new NoopAction(queuedItem);
                             // we still want to go to the place in code where we will replace queued action with the new one.
                         }
                         else
@@ -141,14 +141,14 @@ namespace Telratro.Business
 
                                 // Captured before RenameForConflict. The queued and new items may
                                 // share state that the call changes.
-                                var oldpath = action2.Item.RelativePath; // copy because new method will update the properties
-                                var previous_path = action2.Item.ToString();
+                                var oldpath = queuedAction.Item.RelativePath; // copy because new method will update the properties
+                                var previous_path = queuedAction.Item.ToString();
                                 // The queued upload takes the conflict name; the rename keeps the
                                 // incoming item's id and moves the local file to that name.
-                                action2.RenameForConflict();
+                                queuedAction.RenameForConflict();
                                 var renameaction = new RenameOrMoveLocalAction(action.Item.Clone(), oldpath) { Cause = "Conflict" };
-                                renameaction.UpdateNameAndParent(action2.Item.Name, action2.Item.RelativePath, action2.Item.ParentId);
-                                _log.DebugFormat("Conflict detected; local file {0} will be renamed to {1}", previous_path, action2.Item);
+                                renameaction.UpdateNameAndParent(queuedAction.Item.Name, queuedAction.Item.RelativePath, queuedAction.Item.ParentId);
+                                _log.DebugFormat("Conflict detected; local file {0} will be renamed to {1}", previous_path, queuedAction.Item);
                                 // The rename goes before the queued step, so the local file is
                                 // moved aside before that step runs. The conflicting incoming step
                                 // goes to the end.
@@ -168,13 +168,13 @@ namespace Telratro.Business
 
                                 if (!action.Item.IsDirectory)
                                 {
-                                    var oldpath = action2.Item.RelativePath;
-                                    var previous_path = action2.Item.ToString();
+                                    var oldpath = queuedAction.Item.RelativePath;
+                                    var previous_path = queuedAction.Item.ToString();
                                     action.RenameForConflict();
                                     // Built from the queued item, so the rename keeps its id, and
                                     // given the conflict name, so the local file is moved there
                                     // before it is uploaded.
-                                    var renameaction = new RenameOrMoveLocalAction(action2.Item.Clone(), oldpath) { Cause = "Conflict" };
+                                    var renameaction = new RenameOrMoveLocalAction(queuedAction.Item.Clone(), oldpath) { Cause = "Conflict" };
                                     renameaction.UpdateNameAndParent(action.Item.Name, action.Item.RelativePath, action.Item.ParentId);
                                     _log.DebugFormat("Conflict detected; local file {0} will be renamed to {1}", previous_path, action.Item);
 
@@ -199,10 +199,10 @@ namespace Telratro.Business
 
                     return true;
                 }
-                else if ((action.Kind == SyncActionKind.Delete) && (action2.Kind == SyncActionKind.Transfer))
+                else if ((action.Kind == SyncActionKind.Delete) && (queuedAction.Kind == SyncActionKind.Transfer))
                 {
                     // new action is a deletion and we already have a transfer in the queue !
-                    if (action.Direction == action2.Direction)
+                    if (action.Direction == queuedAction.Direction)
                     {
                         _log.DebugFormat("Discarding action {0}, because of incoming delete", action.DebugDescription);
                         //queued action is a transfer, but incomming (same direction) is delete => ignore transfer
@@ -221,11 +221,11 @@ namespace Telratro.Business
                         return false;
                     }
                 }
-                else if ((action.Kind == SyncActionKind.Transfer) && (action2.Kind == SyncActionKind.Delete)
-                       && (action.Direction == action2.Direction))
+                else if ((action.Kind == SyncActionKind.Transfer) && (queuedAction.Kind == SyncActionKind.Delete)
+                       && (action.Direction == queuedAction.Direction))
                 {
                     // new action is a transfer while a delete was planned for the same direction !
-                    _log.DebugFormat("Discarding action {0}, because of incoming transfer of the same file", action2.DebugDescription);
+                    _log.DebugFormat("Discarding action {0}, because of incoming transfer of the same file", queuedAction.DebugDescription);
 
                     // Queued download over server that has been removed (probably because user renamed item.)
                     _actions.Remove(prev);
@@ -236,8 +236,8 @@ namespace Telratro.Business
 
                 //final case Delete and Delete or Transfering or rename
                 //final case Transfer and Rename => too complex, and doing nothing do beter
-                else if ((action.Kind == SyncActionKind.Transfer) && (action2.Kind == SyncActionKind.Rename || action2.Kind == SyncActionKind.Move)
-                    && (action.Direction == action2.Direction))
+                else if ((action.Kind == SyncActionKind.Transfer) && (queuedAction.Kind == SyncActionKind.Rename || queuedAction.Kind == SyncActionKind.Move)
+                    && (action.Direction == queuedAction.Direction))
                  {
                     // Queued download over server that has been renamed
                     // Option that limits complexity and reduce network usage
