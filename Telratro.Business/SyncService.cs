@@ -265,8 +265,7 @@ namespace Telratro.Business
                             break;
                         }
                     case LogoutCause.PasswordChanged:
-                        var settings1 = _settingsProvider.Settings;
-                        settings1.Password = null;
+                        _settingsProvider.Settings.Password = null;
                         _settingsProvider.SaveSettings();
                         break;
                 }
@@ -1220,10 +1219,10 @@ namespace Telratro.Business
             {
                 // Moved to a SHS
                 string commonAncestor = PathHelper.GetCommonAncestor(oldRelativePath, newRelativePath);
-                SyncItem ancestorIem = db.Items.GetByPath(commonAncestor);
-                if (ancestorIem != null)
+                SyncItem ancestorItem = db.Items.GetByPath(commonAncestor);
+                if (ancestorItem != null)
                 {
-                    if (!ancestorIem.IsSharedFolder && !ancestorIem.IsSharedFolderChild)
+                    if (!ancestorItem.IsSharedFolder && !ancestorItem.IsSharedFolderChild)
                     {
                         // We moved from/to an item that is outside of shared folders -> detected client side
                         return true;
@@ -2102,11 +2101,11 @@ namespace Telratro.Business
                         // rest of the tree is still walked.
                         children = directory.GetChildren();
                     }
-                    catch (UnauthorizedAccessException uae)
+                    catch (UnauthorizedAccessException ex)
                     {
                         _log.ErrorFormat("Access to '{0}' is denied", item);
                         string notificationText = StringTemplate.Format(LocalizedStrings.NotTransfered_AccessDeniedTextFormat, new { FileName = item.Name });
-                        Messenger.Default.Post(this, new MessageErrorEventArgs(uae, notificationText));
+                        Messenger.Default.Post(this, new MessageErrorEventArgs(ex, notificationText));
                         string relativePath = PathHelper.GetRelativePath(directory.Path, rootPath);
                         _shellRequestManager.SetError(relativePath, true);
                         continue;
@@ -2276,9 +2275,9 @@ namespace Telratro.Business
 
                     // A null result means the queue is empty. Idle status and standby permission
                     // are posted only on the transition from busy to empty, not on every poll.
-                    using (var tmp = _queueManager.GetNext())
+                    using (var handle = _queueManager.GetNext())
                     {
-                        if (tmp == null)
+                        if (handle == null)
                         {
                             if (!queueEmpty)
                             {
@@ -2297,14 +2296,14 @@ namespace Telratro.Business
                         queueEmpty = false;
                         _system.PreventStandby();
 
-                        ISyncAction action = tmp.Action;
+                        ISyncAction action = handle.Action;
 
                         // While the action runs, the file watchers ignore the paths it touches.
                         // Otherwise a download or local rename would be seen as a local change and
                         // queued back as an upload.
                         using (IgnoreFileChanges(action.AffectedPaths))
                         {
-                            if (tmp.Dequeue())
+                            if (handle.Dequeue())
                             {
                                 try
                                 {
