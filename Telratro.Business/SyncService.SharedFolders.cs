@@ -12,7 +12,7 @@ namespace Telratro.Business
         /// Gives the distinct shared folder roots of the items: the shared folder each item is in
         /// or is, or null for an item outside every shared folder.
         /// </summary>
-        private ICollection<SyncItem> GetSharedFolderRootIds(IEnumerable<SyncItem> items)
+        private ICollection<SyncItem> GetSharedFolderRoots(IEnumerable<SyncItem> items)
         {
             ISyncDatabase db = _dbFactory.GetSyncDatabase();
             // A parent that is not in the database yet ends the walk up as an item with no parent.

@@ -585,12 +585,12 @@ namespace Telratro.Business
             // Returns null for paths not known to the database, without calling the server.
             ISyncDatabase db = _dbFactory.GetSyncDatabase();
             string relPath = PathHelper.GetRelativePath(path, _settingsProvider.Settings.SyncFolder);
-            SyncItem parent = db.Items.GetByPath(relPath);
-            if (parent == null)
+            SyncItem item = db.Items.GetByPath(relPath);
+            if (item == null)
             {
                 return null;
             }
-            return _syncClient.GetAccessLink(parent.Id);
+            return _syncClient.GetAccessLink(item.Id);
         }
 
         /// <summary>
@@ -1706,7 +1706,7 @@ namespace Telratro.Business
                                                                                                  relativePath = PathHelper.GetRelativePath(localItem.Path, rootPath)
                                                                                              })
                     .OrderBy(a => a.relativePath);
-                var dbItemsGlobalEnumerator = from a in allLocalItems
+                var newOrModifiedLocalItems = from a in allLocalItems
                               join dbItem in db.Items on a.relativePath equals dbItem.RelativePath into tmp
                               from dbItem in tmp.DefaultIfEmpty()
                               where dbItem == null || !dbItem.IsDirectory && dbItem.ModificationDateUtc.TruncateToSecond() < a.localItem.ModificationDateUtc.TruncateToSecond() // For a directory, ModificationDate doesn't change when content of the directory change
@@ -1715,17 +1715,17 @@ namespace Telratro.Business
                                              item = CreateSyncItemFromLocalItem(a.localItem, dbItem, a.relativePath, true),
                                              file = a.localItem
                                          };
-                var dbItemsSubsetEnumerator = from dbItem in db.Items.OrderBy(dbItem => dbItem.RelativePath)
+                var locallyDeletedDbItems = from dbItem in db.Items.OrderBy(dbItem => dbItem.RelativePath)
                               let fullPath = Path.Combine(rootPath, dbItem.RelativePath)
                               let localItem = dbItem.IsDirectory ? (IFileSystemEntry)_fileSystem.GetDirectory(fullPath) : _fileSystem.GetFile(fullPath)
                               where !localItem.Exists()
                               select dbItem;
 
                 var actions = new List<ISyncAction>();
-                var exceptions = new List<string>();
+                var missingDirectories = new List<string>();
                 // Deletions are gathered before uploads. The order matters because each deleted
-                // directory is added to exceptions so its descendants are skipped.
-                foreach (SyncItem item in dbItemsSubsetEnumerator)
+                // directory is added to missingDirectories so its descendants are skipped.
+                foreach (SyncItem item in locallyDeletedDbItems)
                 {
                     if (_isSyncStopping)
                     {
@@ -1733,8 +1733,8 @@ namespace Telratro.Business
                     }
 
                     // If the parent was considered deleted (and consequently if this item was considered deleted), we don't queue a delete action
-                    bool parentExistsAsAFile = exceptions.Any(p => PathHelper.IsAncestorOf(p, item.RelativePath));
-                    if (parentExistsAsAFile)
+                    bool parentIsDeleted = missingDirectories.Any(p => PathHelper.IsAncestorOf(p, item.RelativePath));
+                    if (parentIsDeleted)
                     {
                         continue;
                     }
@@ -1748,7 +1748,7 @@ namespace Telratro.Business
                     }
 
                     // A missing entry whose name is not in NFC form is not deleted remotely. It is
-                    // still added to exceptions when it is a directory, so its children are
+                    // still added to missingDirectories when it is a directory, so its children are
                     // skipped too.
                     if(PathHelper.IsNFC(item.Name))
                     {
@@ -1762,11 +1762,11 @@ namespace Telratro.Business
                     }
                     if (item.IsDirectory)
                     {
-                        exceptions.Add(item.RelativePath);
+                        missingDirectories.Add(item.RelativePath);
                     }
                 }
 
-                foreach (var a in dbItemsGlobalEnumerator)
+                foreach (var a in newOrModifiedLocalItems)
                 {
                     if (_isSyncStopping)
                     {
@@ -1818,7 +1818,7 @@ namespace Telratro.Business
                 var skips = new List<SyncItem>();
 
                 // Database items with no server match by id are the ones deleted on the server.
-                var dbServerMatches =
+                var deletedOnServer =
                     from dbItem in dbItems
                     join serverScanItem in serverItems on dbItem.Id equals serverScanItem.Item.Id into tmp
                     from serverScanItem in tmp.DefaultIfEmpty()
@@ -1831,7 +1831,7 @@ namespace Telratro.Business
                     from dbItem in tmp.DefaultIfEmpty()
                     select new { serverScanItem, dbItem });
 
-                foreach (SyncItem item in dbServerMatches)
+                foreach (SyncItem item in deletedOnServer)
                 {
                     if (_isSyncStopping)
                     {
@@ -2340,7 +2340,7 @@ namespace Telratro.Business
 
             _log.InfoFormat("Performing action: {0}", action.DebugDescription);
             
-            bool itemAlreadyAdded = false;
+            bool isNewItem = false;
             bool itemRemoved = false;
             SyncItem item = action.Item;
 
@@ -2401,10 +2401,10 @@ namespace Telratro.Business
                 // reported through the same event object.
                 var resultingItemState = action.Execute(eventArgs.TransferProgress);
 
-                // The state is read before Execute overwrites it. An item in state None did not
+                // The state is read before the result overwrites it. An item in state None did not
                 // exist in the database before this action, so success means adding it rather than
                 // updating it.
-                itemAlreadyAdded = (item.State == ItemState.None);
+                isNewItem = (item.State == ItemState.None);
                 itemRemoved = (resultingItemState == ItemState.Deleted);
                 item.State = resultingItemState;
                 UpdateShellStatus(action, itemRemoved);
@@ -2519,21 +2519,20 @@ namespace Telratro.Business
             }
 
             // Only items with an id are persisted. State Warning records just the failure state.
-            // For the other states the pair (already added, removed) decides: (false, true) and
-            // (false, true) both delete, (true, true) writes nothing, (true, false) adds, and
-            // (false, false) updates.
+            // For the other states the pair (new item, removed) decides: (false, true) deletes,
+            // (true, true) writes nothing, (true, false) adds, and (false, false) updates.
             if (item.Id > 0)
             {
                 if (item.State != ItemState.Warning)
                 {
-                    if (!itemAlreadyAdded && itemRemoved)
+                    if (!isNewItem && itemRemoved)
                     {
                         // Item was removed
                         db.Items.Delete(item);
                     }
                     else
                     {
-                        if (itemAlreadyAdded && itemRemoved)
+                        if (isNewItem && itemRemoved)
                         {
                             // No need to add the item and then to remove it !
                         }
@@ -2541,7 +2540,7 @@ namespace Telratro.Business
                         {
                             db.Items.Delete(item);
                         }
-                        else if (itemAlreadyAdded)
+                        else if (isNewItem)
                         {
                             // Item was newly added
                             db.Items.Add(item);
@@ -3160,12 +3159,12 @@ namespace Telratro.Business
                 .ToList();
 
             string message;
-            ICollection<SyncItem> sharedFolderRootIds = GetSharedFolderRootIds(actions.Select(a => a.Item));
+            ICollection<SyncItem> sharedFolderRoots = GetSharedFolderRoots(actions.Select(a => a.Item));
             // The shared-folder wording is used only when every item shares one shared root and
             // that root is not null.
-            if (sharedFolderRootIds.Count == 1 && sharedFolderRootIds.First() != null)
+            if (sharedFolderRoots.Count == 1 && sharedFolderRoots.First() != null)
             {
-                SyncItem itemRoot = sharedFolderRootIds.First();
+                SyncItem itemRoot = sharedFolderRoots.First();
                 string text = StringTemplate.Format(
                     LocalizedStrings.InSharedFolderFormat,
                     new {Name = itemRoot.Name});
