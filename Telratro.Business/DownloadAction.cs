@@ -82,7 +82,7 @@ namespace Telratro.Business
                         log.Error("Error customizing shared folder", ex);
                     }
                 }
-                else if (Item.MimeType == "application/vnd.telratro.item.camera.upload")
+                else if (Item.MimeType == SpecialFolderMimeTypes.AutoUploadFolder)
                 {
                     try
                     {

@@ -29,7 +29,7 @@ namespace Telratro.Business
         private static readonly ILog _log = LogManager.GetLogger(typeof(SyncService));
 
         private readonly object _syncLock;
-        private readonly Core.Business.ISyncQueueManager _queueManager;
+        private readonly ISyncQueueManager _queueManager;
         private readonly ISyncClient _syncClient;
         private readonly ISettingsProvider _settingsProvider;
         private readonly IDatabaseFactory _dbFactory;
@@ -900,16 +900,14 @@ namespace Telratro.Business
 
         private void StartListeningToServerChanges()
         {
-            ISyncClient syncClient = _syncClient;
-            syncClient.DirectoryChanged += SyncClient_DirectoryChanged;
-            syncClient.StartListeningToServerChanges();
+            _syncClient.DirectoryChanged += SyncClient_DirectoryChanged;
+            _syncClient.StartListeningToServerChanges();
         }
 
         private void StopListeningToServerChanges()
         {
-            ISyncClient syncClient = _syncClient;
-            syncClient.StopListeningToServerChanges();
-            syncClient.DirectoryChanged -= SyncClient_DirectoryChanged;
+            _syncClient.StopListeningToServerChanges();
+            _syncClient.DirectoryChanged -= SyncClient_DirectoryChanged;
         }
 
         private void SubscribeToWatcher(IFileWatcher watcher)
@@ -3094,7 +3092,7 @@ namespace Telratro.Business
             string syncFolder = _settingsProvider.Settings.SyncFolder;
             CheckAndFixFolderIcon(syncFolder, _shell.CustomizeSyncFolder);
 
-            foreach (SyncItem folder in _dbFactory.GetSyncDatabase().Items.FindByMimeType("application/vnd.telratro.item.camera.upload").Where(i => i.IsDirectory))
+            foreach (SyncItem folder in _dbFactory.GetSyncDatabase().Items.FindByMimeType(SpecialFolderMimeTypes.AutoUploadFolder).Where(i => i.IsDirectory))
             {
                 string path = Path.Combine(syncFolder, folder.RelativePath);
                 CheckAndFixFolderIcon(path, _shell.CustomizeAutoUploadFolder);
