@@ -216,7 +216,7 @@ namespace Telratro.Business
                     foreach (var child in dir.GetChildren())
                     {
                         var file = child as IFileItem;
-                        var child2 = child as IDirectoryItem;
+                        var childDirectory = child as IDirectoryItem;
                         if (file != null)
                         {
                             if (IsMediaFile(file.Path))
@@ -233,9 +233,9 @@ namespace Telratro.Business
                                 }
                             }
                         }
-                        else if (child2 != null)
+                        else if (childDirectory != null)
                         {
-                            queue.Enqueue(child2);
+                            queue.Enqueue(childDirectory);
                         }
                     }
                 }

@@ -46,9 +46,9 @@ namespace Telratro.Business
                     wql += extraWqlClauses;
                 }
                
-                using (var mos = new ManagementObjectSearcher(wql))
+                using (var searcher = new ManagementObjectSearcher(wql))
                 {
-                    foreach (var manObj in mos.Get().Cast<ManagementObject>())
+                    foreach (var manObj in searcher.Get().Cast<ManagementObject>())
                     {
                         var obj = manObj.Properties[property].Value;
                         if (obj != null)

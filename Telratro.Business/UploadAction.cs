@@ -288,32 +288,32 @@ namespace Telratro.Business
 
         private static SyncItem GetOrCreateParent(string relativePath)
         {
-            string parentDirecoryPath = Path.GetDirectoryName(relativePath);
+            string parentDirectoryPath = Path.GetDirectoryName(relativePath);
             var syncDb = DbFactory.GetSyncDatabase();
-            var parent = syncDb.Items.GetByPath(parentDirecoryPath);
+            var parent = syncDb.Items.GetByPath(parentDirectoryPath);
 
             if (parent == null)
             {
                 // this is important when a new folder is created and a child file is copied afterwards
                 _log.DebugFormat("Item with path '{0}' not found in database, trying to download or create it",
-                    parentDirecoryPath);
+                    parentDirectoryPath);
 
-                var grandParent = GetOrCreateParent(parentDirecoryPath);
+                var grandParent = GetOrCreateParent(parentDirectoryPath);
                 if (grandParent != null)
                 {
-                    string parentName = Path.GetFileName(parentDirecoryPath);
+                    string parentName = Path.GetFileName(parentDirectoryPath);
                     parent = SyncClient.GetItems(grandParent.Id).FirstOrDefault(i => PathHelper.PathComparer.Equals(i.Name, parentName));
 
                     if (parent == null)
                     {
                         _log.DebugFormat("Item with path '{0}' not found on server, trying to create it",
-                            parentDirecoryPath);
+                            parentDirectoryPath);
 
                         // create on server
                         parent = new SyncItem
                                      {
                                          ParentId = grandParent.Id,
-                                         RelativePath = parentDirecoryPath,
+                                         RelativePath = parentDirectoryPath,
                                          Name = parentName,
                                          IsDirectory = true,
                                          ModificationDateUtc = DateTime.UtcNow,
@@ -325,10 +325,10 @@ namespace Telratro.Business
                     }
                     else
                     {
-                        _log.DebugFormat("Item with path '{0}' downloaded from server", parentDirecoryPath);
+                        _log.DebugFormat("Item with path '{0}' downloaded from server", parentDirectoryPath);
 
                         // update somehow
-                        parent.RelativePath = parentDirecoryPath;
+                        parent.RelativePath = parentDirectoryPath;
                         parent.State = ItemState.Committed;
 
                         var persisted = syncDb.Items.GetById(parent.Id);
