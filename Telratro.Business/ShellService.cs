@@ -37,7 +37,7 @@ namespace Telratro.Business
         /// The id is registered from a fixed string, so any process that registers the same string
         /// gets the same id and can receive the broadcast.
         /// </summary>
-        private static readonly uint RefreshSettingsMessageId = NativeMethods.RegisterWindowMessage("Raltezo.Shell.Extension.RefreshMessage");
+        private static readonly uint RefreshSettingsMessageId = NativeMethods.RegisterWindowMessage(RefreshSettingsMessage);
 
         private readonly bool _isPreVista;
         private readonly IpcServer _ipcServer;
@@ -172,7 +172,7 @@ namespace Telratro.Business
             set
             {
                 if (value != null)
-                    SetAutoUpdateOnDeviceConnected(value.Value);
+                    SetAutoImportOnDeviceConnected(value.Value);
             }
         }
 
@@ -310,7 +310,7 @@ namespace Telratro.Business
                 requestReceived.Invoke(this, e);
         }
 
-        private static void SetAutoUpdateOnDeviceConnected(bool value)
+        private static void SetAutoImportOnDeviceConnected(bool value)
         {
             _log.Info(value ? "Setting app as default Autoplay handler" : "Removing app as default Autoplay handler");
 
