@@ -133,8 +133,7 @@ namespace Telratro.Business
 
         public MemberSetting SaveConnectedMembersInfo(long userId, string syncFolderPath)
         {
-            var existingConnectedMember = GetConnectedMembersInfo(userId);
-            var connectedMember = existingConnectedMember;
+            var connectedMember = GetConnectedMembersInfo(userId);
 
             if (connectedMember == null)
             {

@@ -169,12 +169,11 @@ namespace Telratro.Business
 
         private void RefreshIconOverlay(string relativePath, bool allowDefer)
         {
-            var list = _deferredRefreshList;
             // Deferred paths collapse to their topmost ancestor in the batch. One notification
             // then covers a whole subtree.
             if (allowDefer && _deferRefresh.Value)
             {
-                list.Value.Add(relativePath);
+                _deferredRefreshList.Value.Add(relativePath);
                 return;
             }
 

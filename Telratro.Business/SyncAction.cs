@@ -139,8 +139,7 @@ namespace Telratro.Business
             var relativePath = Item.RelativePath;
             // Expects the item's path to start with oldRelativePath. With old "a\b", new "c" and
             // item "a\b\f.txt" the result is "c\f.txt".
-            var newRelativePath2 = newRelativePath + relativePath.Substring(oldRelativePath.Length);
-            Item.RelativePath = newRelativePath2;
+            Item.RelativePath = newRelativePath + relativePath.Substring(oldRelativePath.Length);
         }
 
         public virtual void RenameForConflict()

@@ -202,7 +202,7 @@ namespace Telratro.Business
                     string exePath = Path.ChangeExtension(downloadedFile.Path, ".exe");
                     downloadedFile.MoveTo(exePath);
 
-                    string args = string.Format("/SP- /verysilent");
+                    string args = "/SP- /verysilent";
                     _log.InfoFormat("Executing update {0}: {1} {2}", version, exePath, args);
 
                     lock (SyncService.SyncLock)
