@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Telratro.Core;
 using Telratro.Core.FileSystem;
 
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Pri.LongPath;
-using Telratro.Core;
 using Telratro.Core.Business;
 using Telratro.Core.FileSystem;
 using static Telratro.Core.Services;

@@ -1,6 +1,4 @@
-using System;
 using Pri.LongPath;
-using Telratro.Core;
 using Telratro.Core.Business;
 using Telratro.Core.Exceptions;
 using Telratro.Core.Messages;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using log4net;
-using Pri.LongPath;
-using Telratro.Core;
 using Telratro.Core.Business;
 using Telratro.Core.Data;
 using Telratro.Core.Exceptions;

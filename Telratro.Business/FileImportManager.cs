@@ -5,7 +5,6 @@ using System.Linq;
 using System.Management;
 using System.Threading.Tasks;
 using log4net;
-using Pri.LongPath;
 using Telratro.Core;
 using Telratro.Core.FileSystem;
 using Telratro.Core.Messages;

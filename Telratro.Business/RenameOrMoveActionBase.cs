@@ -1,8 +1,4 @@
-using sb = Telratro.Localization;
 using Telratro.Core.Business;
-using Telratro.Utils;
-using Telratro.Utils.IO;
-using Telratro.Utils.Text;
 using LongPath = Pri.LongPath;
 
 namespace Telratro.Business

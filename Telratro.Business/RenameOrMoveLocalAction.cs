@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Telratro.Core;
-using sb = Telratro.Localization;
+using Telratro.Localization;
 using Telratro.Core.Business;
 using Telratro.Core.FileSystem;
 using static Telratro.Core.Services;
@@ -61,7 +61,7 @@ namespace Telratro.Business
         {
             get
             {
-                string format = IsMove ? sb.LocalizedStrings.MoveLocalDescriptionFormat : sb.LocalizedStrings.RenameLocalDescriptionFormat;
+                string format = IsMove ? LocalizedStrings.MoveLocalDescriptionFormat : LocalizedStrings.RenameLocalDescriptionFormat;
                 return StringTemplate.Format(format, new { OldRelativePath = OldRelativePath, NewRelativePath = Item.RelativePath });
             }
         }
@@ -90,7 +90,7 @@ namespace Telratro.Business
             if (IsMove)
             {
                 return StringTemplate.Format(
-                    sb.LocalizedStrings.OneItemMovedNotificationFormat,
+                    LocalizedStrings.OneItemMovedNotificationFormat,
                     new
                     {
                         Name = Item.Name,
@@ -100,7 +100,7 @@ namespace Telratro.Business
 
             string oldName = UncheckedPath.GetFileName(OldRelativePath);
             return StringTemplate.Format(
-                    sb.LocalizedStrings.OneItemRenamedNotificationFormat,
+                    LocalizedStrings.OneItemRenamedNotificationFormat,
                     new
                     {
                         OldName = oldName,

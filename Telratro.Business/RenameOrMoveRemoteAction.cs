@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using Telratro.Core;
-using sb = Telratro.Localization;
+using Telratro.Localization;
 using Telratro.Core.Business;
 using Telratro.Core.Exceptions;
 using Telratro.Core.FileSystem;
 using static Telratro.Core.Services;
-using Telratro.Utils;
 using Telratro.Utils.IO;
 using Telratro.Utils.Text;
 using LongPath = Pri.LongPath;
@@ -109,7 +108,7 @@ namespace Telratro.Business
         {
             get
             {
-                string format = IsMove ? sb.LocalizedStrings.MoveLocalDescriptionFormat : sb.LocalizedStrings.RenameLocalDescriptionFormat;
+                string format = IsMove ? LocalizedStrings.MoveLocalDescriptionFormat : LocalizedStrings.RenameLocalDescriptionFormat;
                 return StringTemplate.Format(format, new { OldRelativePath = OldRelativePath, NewRelativePath = Item.RelativePath });
             }
         }

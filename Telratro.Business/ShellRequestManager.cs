@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -8,7 +7,6 @@ using log4net;
 using Pri.LongPath;
 using Telratro.Core;
 using Telratro.Core.Business;
-using Telratro.Core.Data;
 using Telratro.Core.Messages;
 using static Telratro.Core.Services;
 using Telratro.IPC;
@@ -182,7 +180,7 @@ namespace Telratro.Business
             {
                 // Relative paths that cannot be combined, or a sync folder that is not set, simply
                 // skip the notification rather than throwing.
-                path = global::Pri.LongPath.Path.Combine(SettingsProvider.Settings.SyncFolder, relativePath);
+                path = Path.Combine(SettingsProvider.Settings.SyncFolder, relativePath);
             }
             catch (Exception)
             {
@@ -318,7 +316,7 @@ namespace Telratro.Business
 
             // The event is posted even when no link was obtained, so the listener also receives a
             // null link.
-            var name = global::Pri.LongPath.Path.GetFileName(request.FileName);
+            var name = Path.GetFileName(request.FileName);
             Messenger.Default.Post(this, new AccessLinkEventArgs(name, link));
         }
 
@@ -382,7 +380,7 @@ namespace Telratro.Business
             }
 
             // A single file is named in the event; several files use a generic localized label.
-            var name = request.Files.Count == 1 ? global::Pri.LongPath.Path.GetFileName(request.Files[0]) : LocalizedStrings.TheseFiles;
+            var name = request.Files.Count == 1 ? Path.GetFileName(request.Files[0]) : LocalizedStrings.TheseFiles;
             Messenger.Default.Post(this, new AccessLinkEventArgs(name, link));
         }
 
@@ -462,7 +460,7 @@ namespace Telratro.Business
 
             // Only the drive root of the first selected path is imported. The other selected paths
             // are not used.
-            deviceRoot = global::Pri.LongPath.Path.GetPathRoot(deviceRoot);
+            deviceRoot = Path.GetPathRoot(deviceRoot);
 
             FileImportManager.ImportMediaFromDevice(deviceRoot);
 
@@ -573,12 +571,12 @@ namespace Telratro.Business
                     return;
                 }
 
-                var parent = global::Pri.LongPath.Path.GetDirectoryName(oldRelativePath);
-                var newParent = global::Pri.LongPath.Path.GetDirectoryName(relativePath);
+                var parent = Path.GetDirectoryName(oldRelativePath);
+                var newParent = Path.GetDirectoryName(relativePath);
                 var existingEntry = _itemStatusCache.Find(relativePath);
                 if (PathHelper.IsSamePathAs(parent, newParent))
                 {
-                    var newName = global::Pri.LongPath.Path.GetFileName(relativePath);
+                    var newName = Path.GetFileName(relativePath);
                     cache.Rename(newName);
                 }
                 else

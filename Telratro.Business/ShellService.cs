@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using Telratro.Core;
-using Telratro.Core.FileSystem;
 using Telratro.IPC;
 using Telratro.Localization;
 using Telratro.ShellIntegration;

@@ -5,7 +5,6 @@ using Telratro.Core;
 using Telratro.Core.Business;
 using Telratro.Core.FileSystem;
 using Telratro.Localization;
-using Telratro.Utils;
 using Telratro.Utils.Text;
 using Pri.LongPath;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using log4net;
 using Telratro.Utils.IO;
-using Telratro.Utils.Collections;
 
 namespace Telratro.Business
 {

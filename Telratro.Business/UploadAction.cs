@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using log4net;
 using Pri.LongPath;
-using Telratro.Core;
 using Telratro.Core.Business;
 using Telratro.Core.Data;
 using Telratro.Core.Exceptions;
@@ -11,7 +10,6 @@ using Telratro.Core.FileSystem;
 using static Telratro.Core.Services;
 using Telratro.Localization;
 using Telratro.Utils;
-using Telratro.Utils.Collections;
 using Telratro.Utils.IO;
 using Telratro.Utils.Text;
 
