@@ -84,8 +84,8 @@ namespace Telratro.Business
         protected override ItemState ExecuteCore(Telratro.Core.IProgress<double?> progress)
         {
             var settings = SettingsProvider.Settings;
-            var path = FileSystem.GetExistingFileOrDirectory(Path.Combine(settings.SyncFolder, Item.RelativePath));
-            if (path == null)
+            var entry = FileSystem.GetExistingFileOrDirectory(Path.Combine(settings.SyncFolder, Item.RelativePath));
+            if (entry == null)
             {
                 // upload of a file/folder that doesn't exists! (skip it)
                 return ItemState.Skipped;
@@ -93,9 +93,9 @@ namespace Telratro.Business
 
             try
             {
-                path = EnsureFormCName(path);
+                entry = EnsureFormCName(entry);
 
-                using (LockFile(path))
+                using (LockFile(entry))
                 {
                     var db = DbFactory.GetSyncDatabase();
 
@@ -119,7 +119,7 @@ namespace Telratro.Business
                         try
                         {
                             // create the directory on the server and update its modification date and name
-                            var dir = (IDirectoryItem) path;
+                            var dir = (IDirectoryItem) entry;
                             RefreshDir(dir);
                             SyncClient.CreateFolder(Item);
 
@@ -157,7 +157,7 @@ namespace Telratro.Business
                         _isNew = (previousId == 0);
 
                         // refresh file metadata
-                        var file = (IFileItem)path;
+                        var file = (IFileItem)entry;
                         RefreshFile(file);
 
                         // upload file to the server and update its modification date
