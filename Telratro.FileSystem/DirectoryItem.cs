@@ -214,7 +214,7 @@ namespace Telratro.FileSystem
 					// b\f.txt and then D:\x\b\f.txt.
 					var relativePath = PathHelper.GetRelativePath(item.Path, Path);
 					var destination = System.IO.Path.Combine(newPath, relativePath);
-					var to = (item is IDirectoryItem) ? (IFileSystemEntry)new DirectoryItem(destination).Intercept() : (IFileSystemEntry)new FileItem(destination).Intercept();
+					var to = (item is IDirectoryItem) ? (IFileSystemEntry)new DirectoryItem(destination).Intercept() : new FileItem(destination).Intercept();
 					var op = new FileMoveOperation(item, to, copy);
 					op.Execute();
 					operations.Push(op);
@@ -259,13 +259,13 @@ namespace Telratro.FileSystem
 			return haveError;
 		}
 
-		private static IFileSystemEntry CreateEntry(Pri.LongPath.FileSystemInfo fsi)
+		private static IFileSystemEntry CreateEntry(Pri.LongPath.FileSystemInfo info)
 		{
-			if (fsi is Pri.LongPath.FileInfo fileInfo)
+			if (info is Pri.LongPath.FileInfo fileInfo)
 			{
 				return new FileItem(fileInfo).Intercept();
 			}
-			if (fsi is Pri.LongPath.DirectoryInfo directoryInfo)
+			if (info is Pri.LongPath.DirectoryInfo directoryInfo)
 			{
 				return new DirectoryItem(directoryInfo).Intercept();
 			}

@@ -6,7 +6,6 @@ using System.IO;
 using Microsoft.VisualBasic.FileIO;
 using Telratro.Core.FileSystem;
 using Telratro.Utils;
-using Telratro.Utils.IO;
 using Telratro.Utils.Text;
 
 #endregion
@@ -41,7 +40,7 @@ namespace Telratro.FileSystem
 
 		#endregion
 
-		#region IFileSystemItem implementation
+		#region IFileSystemEntry implementation
 
 		public string Name => _file.Name;
 

@@ -1,4 +1,4 @@
-#region System directives
+#region Using directives
 
 using System;
 using System.IO;
@@ -113,7 +113,7 @@ namespace Telratro.FileSystem
 			}
 			catch (DirectoryNotFoundException)
 			{
-				return $"Directory not found";
+				return "Directory not found";
 			}
 		}
 

@@ -121,15 +121,15 @@ namespace Telratro.FileSystem
         public static string GetLongPathName(string fileName)
         {
             const int MAX_PATH = 260;
-            var b = new StringBuilder(MAX_PATH);
+            var buffer = new StringBuilder(MAX_PATH);
 
             // A return above the capacity is the size needed, terminator included, and the call
             // is made again with a buffer of that size.
-            int length = GetLongPathName(fileName, b, b.Capacity);
-            if (length > b.Capacity)
+            int length = GetLongPathName(fileName, buffer, buffer.Capacity);
+            if (length > buffer.Capacity)
             {
-                b.Capacity = length;
-                length = GetLongPathName(fileName, b, b.Capacity);
+                buffer.Capacity = length;
+                length = GetLongPathName(fileName, buffer, buffer.Capacity);
             }
 
             // A return of 0 means failure. A nonzero return is the length of the result.
@@ -138,7 +138,7 @@ namespace Telratro.FileSystem
                 Marshal.ThrowExceptionForHR(GetHRForLastWin32Error());
             }
 
-            return b.ToString();
+            return buffer.ToString();
         }
 
         /// <summary>
