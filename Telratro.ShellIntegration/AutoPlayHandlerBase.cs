@@ -52,7 +52,7 @@ namespace Telratro.ShellIntegration
 				System.Diagnostics.Trace.WriteLine($"Error: {ex}");
 				// Any failure while reading or handling the drop is logged and returns 1 (S_FALSE)
 				// instead of an error code.
-				return 1;
+				return NativeMethods.S_FALSE;
 			}
 			return NativeMethods.S_OK;
 		}

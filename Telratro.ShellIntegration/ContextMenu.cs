@@ -28,30 +28,16 @@ namespace Telratro.ShellIntegration
 		[ComRegisterFunction]
 		static void Register(Type t)
 		{
-			try
-			{
-				string menuText = string.Format("{0} Shell Extension", typeof(ContextMenu));
-				ShellExtReg.RegisterShellExtContextMenuHandler(t.GUID, "Directory", menuText);
-				ShellExtReg.RegisterShellExtContextMenuHandler(t.GUID, "*", menuText);
-			}
-			catch (Exception)
-			{
-				throw;
-			}
+			string menuText = string.Format("{0} Shell Extension", typeof(ContextMenu));
+			ShellExtReg.RegisterShellExtContextMenuHandler(t.GUID, "Directory", menuText);
+			ShellExtReg.RegisterShellExtContextMenuHandler(t.GUID, "*", menuText);
 		}
 
 		[ComUnregisterFunction]
 		static void Unregister(Type t)
 		{
-			try
-			{
-				ShellExtReg.UnregisterShellExtContextMenuHandler(t.GUID, "Directory");
-				ShellExtReg.UnregisterShellExtContextMenuHandler(t.GUID, "*");
-			}
-			catch (Exception)
-			{
-				throw;
-			}
+			ShellExtReg.UnregisterShellExtContextMenuHandler(t.GUID, "Directory");
+			ShellExtReg.UnregisterShellExtContextMenuHandler(t.GUID, "*");
 		}
 
 		public uint Initialize(IntPtr pidlFolder, System.Runtime.InteropServices.ComTypes.IDataObject lpdobj, uint hKeyProgId)
@@ -65,7 +51,7 @@ namespace Telratro.ShellIntegration
 				{
 					_selectedItems.Add(path);
 				}
-				return 0;
+				return NativeMethods.S_OK;
 			}
 			catch (Exception ex)
 			{

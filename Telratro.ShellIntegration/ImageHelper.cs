@@ -10,17 +10,17 @@ namespace Telratro.ShellIntegration
 		/// Returns an HBITMAP that the caller must free with DeleteObject. It is Zero below OS
 		/// major version 6 or on any failure. The colour of the top-left pixel becomes transparent.
 		/// </summary>
-		public static IntPtr GetShellImageFromBitmap(Bitmap img)
+		public static IntPtr GetShellImageFromBitmap(Bitmap bitmap)
 		{
 			try
 			{
 				if (Environment.OSVersion.Version.Major >= 6)
 				{
-					var rect = new Rectangle(0, 0, img.Width, img.Height);
-					var newbmp = img.Clone(rect, PixelFormat.Format32bppPArgb);
-					newbmp.MakeTransparent(newbmp.GetPixel(0, 0));
-					var result = newbmp.GetHbitmap(newbmp.GetPixel(0, 0));
-					newbmp.Dispose();
+					var rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
+					var copy = bitmap.Clone(rect, PixelFormat.Format32bppPArgb);
+					copy.MakeTransparent(copy.GetPixel(0, 0));
+					var result = copy.GetHbitmap(copy.GetPixel(0, 0));
+					copy.Dispose();
 					return result;
 				}
 			}

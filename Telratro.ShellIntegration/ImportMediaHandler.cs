@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -20,7 +22,7 @@ namespace Telratro.ShellIntegration
 		/// <summary>
 		/// Must equal the Guid attribute above. Registration writes this CLSID.
 		/// </summary>
-		private const string Guid = "E8CC8057-CBCA-4AD4-AD2F-5882D56A7992";
+		private const string Clsid = "E8CC8057-CBCA-4AD4-AD2F-5882D56A7992";
 		private const string AppMutexName = "19586f4e-6e3d-4345-a3e0-bb3089aecd2c";
 		private static readonly RegistrationInfo _registrationInfo;
 		private static readonly string _executablePath;
@@ -42,19 +44,19 @@ namespace Telratro.ShellIntegration
 			string productName = (string)resources["ProductName"];
 
 			string iconPath = mainExecutable;
-			string detailsResourcesAssemblyPath = Path.Combine(location, "Theme.dll");
+			string themeAssemblyPath = Path.Combine(location, "Theme.dll");
 			// If Theme.dll is present, it supplies the icon. It also supplies the product name,
 			// but only if that name is non-empty.
-			if (File.Exists(detailsResourcesAssemblyPath))
+			if (File.Exists(themeAssemblyPath))
 			{
-				string? productNameOverride = GetThemeResources(detailsResourcesAssemblyPath, "ThemeResources.xaml")["ProductName"] as string;
+				string? productNameOverride = GetThemeResources(themeAssemblyPath, "ThemeResources.xaml")["ProductName"] as string;
 				if (!string.IsNullOrEmpty(productNameOverride)) { productName = productNameOverride; }
-				iconPath = detailsResourcesAssemblyPath;
+				iconPath = themeAssemblyPath;
 			}
 
 			_registrationInfo = new RegistrationInfo
 			{
-				Guid = new Guid(Guid),
+				Guid = new Guid(Clsid),
 				Type = typeof(ImportMediaHandler),
 				Version = 1,
 				HandlerName = "TelratroMediaImport",
@@ -69,9 +71,9 @@ namespace Telratro.ShellIntegration
 
 		private static ResourceDictionary GetThemeResources(string assemblyPath, string relativePath)
 		{
-			Assembly mainAssembly = Assembly.LoadFrom(assemblyPath);
+			Assembly assembly = Assembly.LoadFrom(assemblyPath);
 
-			var resourcesUri = new Uri($"pack://application:,,,/{mainAssembly.GetName().Name};component/{relativePath}");
+			var resourcesUri = new Uri($"pack://application:,,,/{assembly.GetName().Name};component/{relativePath}");
 			return new ResourceDictionary { Source = resourcesUri };
 		}
 
@@ -103,22 +105,22 @@ namespace Telratro.ShellIntegration
 			return null;
 		}
 
-		protected override void HandleDrop(System.Collections.Generic.IList<string> files)
+		protected override void HandleDrop(IList<string> files)
 		{
 			if (!EnsureAppIsStarted()) { return; }
 
 			// The value is in milliseconds. Up to five attempts are made, with waits of 1, 2, 4
 			// and 8 seconds between them (15 s in all).
-			int secondsToSleep = 1000;
+			int millisecondsToSleep = 1000;
 			for (int i = 0; i < 5; i++)
 			{
 				if (i > 0)
 				{
-					Thread.Sleep(secondsToSleep);
-					secondsToSleep *= 2;
+					Thread.Sleep(millisecondsToSleep);
+					millisecondsToSleep *= 2;
 				}
 
-				var request = new ImportMediaRequest(System.Linq.Enumerable.ToArray(files));
+				var request = new ImportMediaRequest(files.ToArray());
 				if (IpcClient.Instance.TrySendRequest(request, out ImportMediaResponse? response))
 				{
 					// The loop stops at the first request that is delivered, whatever the response

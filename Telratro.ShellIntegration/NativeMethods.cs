@@ -10,6 +10,7 @@ namespace Telratro.ShellIntegration
 	public static class NativeMethods
 	{
 		public const int S_OK = 0;
+		public const int S_FALSE = 1;
 
 		[DllImport("user32", SetLastError = true)]
 		public static extern bool AllowSetForegroundWindow(int dwProcessId);

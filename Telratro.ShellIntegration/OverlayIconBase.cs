@@ -12,7 +12,6 @@ namespace Telratro.ShellIntegration
 	/// </summary>
 	public abstract class OverlayIconBase : IShellIconOverlayIdentifier
 	{
-		private const int S_FALSE = 1;
 		private const int E_FAIL = unchecked((int)0x80004005);
 		private const uint ISIOI_ICONFILE = 0x1;
 		private const uint ISIOI_ICONINDEX = 0x2;
@@ -28,7 +27,7 @@ namespace Telratro.ShellIntegration
 			{
 				return NativeMethods.S_OK;
 			}
-			return S_FALSE;
+			return NativeMethods.S_FALSE;
 		}
 
 		/// <summary>
