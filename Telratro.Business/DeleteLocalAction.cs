@@ -47,7 +47,7 @@ namespace Telratro.Business
             }
 
             // Always Normal, whether the entry was deleted, missing or caught as not found.
-            return ItemState.Normal;
+            return ItemState.Deleted;
         }
 
         public override string Description

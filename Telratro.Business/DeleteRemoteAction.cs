@@ -48,7 +48,7 @@ namespace Telratro.Business
                 {
                 }
             }
-            return ItemState.Normal;
+            return ItemState.Deleted;
         }
 
         /// <summary>

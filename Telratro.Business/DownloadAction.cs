@@ -145,7 +145,7 @@ namespace Telratro.Business
 
             progress.Report(1.0);
 
-            return ItemState.Synced;
+            return ItemState.Synchronized;
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace Telratro.Business
                         item.RelativePath = Path.Combine(prefix, item.Name);
                         if (database.Items.GetById(item.Id) == null)
                         {
-                            item.State = ItemState.Synced;
+                            item.State = ItemState.Synchronized;
                             database.Items.Add(item);
                         }
 
@@ -187,7 +187,7 @@ namespace Telratro.Business
 
         public override SyncActionKind Kind
         {
-            get { return SyncActionKind.Download; }
+            get { return SyncActionKind.Transfer; }
         }
 
         public override SyncActionDirection Direction

@@ -30,7 +30,7 @@ namespace Telratro.Business
                 }
             }
 
-            return ItemState.Synced;
+            return ItemState.Synchronized;
         }
 
         public override string Description

@@ -54,7 +54,7 @@ namespace Telratro.Business
                 DbFactory.GetSyncDatabase().Items.AdjustRelativePathForDescendants(Item, OldRelativePath);
             }
 
-            return ItemState.Synced;
+            return ItemState.Synchronized;
         }
 
         public override string Description
@@ -66,7 +66,7 @@ namespace Telratro.Business
             }
         }
 
-        public override SyncActionDirection Direction => SyncActionDirection.Local;
+        public override SyncActionDirection Direction => SyncActionDirection.ToLocal;
 
         public override string ToString()
         {

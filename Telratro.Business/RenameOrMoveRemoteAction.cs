@@ -101,7 +101,7 @@ namespace Telratro.Business
                 }
             }
 
-            return ItemState.Synced;
+            return ItemState.Synchronized;
         }
 
         public override string Description
@@ -113,7 +113,7 @@ namespace Telratro.Business
             }
         }
 
-        public override SyncActionDirection Direction => SyncActionDirection.Cloud;
+        public override SyncActionDirection Direction => SyncActionDirection.ToRemote;
 
         public override IEnumerable<System.Tuple<string, bool>> AffectedPaths
         {

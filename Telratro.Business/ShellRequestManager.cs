@@ -506,8 +506,8 @@ namespace Telratro.Business
                     // inside one.
                     if (shareableItems.Any(item => item.IsSharedFolder || item.IsSharedFolderChild) == false)
                     {
-                        items |= AvailableMenuItems.CreateEmailLink;
-                        items |= AvailableMenuItems.CreateAccessLink;
+                        items |= AvailableMenuItems.ShowShareByEmailButton;
+                        items |= AvailableMenuItems.ShowShareLinkButton;
                     }
                 }
             }
@@ -516,7 +516,7 @@ namespace Telratro.Business
             // lies inside it.
             if (request.Files.Any(f => f.IsDescendantOf(syncFolder) || f.IsSamePathAs(syncFolder)) == false)
             {
-                items |= AvailableMenuItems.AddToTelratro;
+                items |= AvailableMenuItems.ShowAddItemsButton;
             }
 
             e.Response = new AvailableMenuItemsResponse(items);
@@ -538,7 +538,7 @@ namespace Telratro.Business
 
             switch (item.State)
             {
-                case ItemState.ErrorSent:
+                case ItemState.Error:
                     status = ShellItemStatus.Error;
                     break;
                 case ItemState.Ignored:
@@ -617,12 +617,12 @@ namespace Telratro.Business
 
                     switch (item.State)
                     {
-                        case ItemState.Added:
+                        case ItemState.None:
                             // Added items are cached with status None. They get an entry so later
                             // diffs have something to count against, but they show no overlay.
                             status = ShellItemStatus.None;
                             break;
-                        case ItemState.ErrorSent:
+                        case ItemState.Error:
                             status = ShellItemStatus.Error;
                             break;
                         case ItemState.Ignored:

@@ -127,7 +127,7 @@ namespace Telratro.Business
                         else
                         {
                             //if incoming
-                            if (action.Direction == SyncActionDirection.Incoming)
+                            if (action.Direction == SyncActionDirection.ToLocal)
                             {
                                 // file already present locally and not in database, that mean local file has been added since last sync... 
                                 // Safest way to deal with it is, to rename the file locally and add the file in queue that was already planned by remote

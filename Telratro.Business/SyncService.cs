@@ -508,7 +508,7 @@ namespace Telratro.Business
                                               _fullSyncActionCount = 0;
                                               if (_isLoggedIn)
                                               {
-                                                  Messenger.Default.Post(this, new SyncProgressEventArgs(SyncStatus.Stopped));
+                                                  Messenger.Default.Post(this, new SyncProgressEventArgs(SyncStatus.Suspended));
                                               }
                                           }
 
@@ -557,7 +557,7 @@ namespace Telratro.Business
                 _queueManager.Clear();
                 _fullSyncActionCount = 0;
                 _isSyncEnabled = false;
-                Messenger.Default.Post(this, new SyncProgressEventArgs(SyncStatus.Stopped));
+                Messenger.Default.Post(this, new SyncProgressEventArgs(SyncStatus.Suspended));
             }
             finally
             {
@@ -1083,7 +1083,7 @@ namespace Telratro.Business
             var dbItem = db.Items.GetByPath(e.Name);
             // A directory-created event for a directory already Current or Error in the database
             // is ignored. Only new directories or directories in other states are uploaded.
-            if (fse is IDirectoryItem && dbItem != null && dbItem.State.In(ItemState.Current, ItemState.Error))
+            if (fse is IDirectoryItem && dbItem != null && dbItem.State.In(ItemState.Synchronized, ItemState.Error))
             {
                 return;
             }
@@ -1441,7 +1441,7 @@ namespace Telratro.Business
                 ignoreAction = true;
 
                 // Only log notifications for new items
-                if (action.Kind == SyncActionKind.UploadFile)
+                if (action.Kind == SyncActionKind.Transfer)
                 {
                     notificationMessage = LocalizedStrings.NotTransfered_InvalidPathCharsTextFormat;
                     cause = UnsyncedCause.PathInvalidChars;
@@ -1449,9 +1449,9 @@ namespace Telratro.Business
             }
             else if (_settingsProvider.Settings.IgnoreDotFiles && ItemOrParentIsDotFile(action.Item.RelativePath))
             {
-                // Avoid ignoring DeleteLocal actions for dot files, because creation is prevented on server
+                // Avoid ignoring Delete actions for dot files, because creation is prevented on server
                 // Creation of dot files will be prevented for local actions (RenameOrMoveLocal, Download)
-                if (action.Kind == SyncActionKind.DeleteLocal && action.Item.State == ItemState.Current)
+                if (action.Kind == SyncActionKind.Delete && action.Item.State == ItemState.Synchronized)
                 {
                     action.MarkItemAsIgnored = true;
                 }
@@ -1476,7 +1476,7 @@ namespace Telratro.Business
                         notificationMessage = LocalizedStrings.NotTransfered_FileTooLargeTextFormat;
                         cause = UnsyncedCause.FileTooLarge;
                     }
-                    else if (action.Direction == SyncActionDirection.Upload)
+                    else if (action.Direction == SyncActionDirection.ToRemote)
                     {
                         if (IsSystem(action))
                         {
@@ -1630,7 +1630,7 @@ namespace Telratro.Business
         {
             // Only uploads of files are limited. Opening the file first makes a missing or locked
             // file throw, and ShouldIgnoreAction turns that into "not found" or "access denied".
-            if (action.Kind == SyncActionKind.UploadFile && action.Direction == SyncActionDirection.Upload)
+            if (action.Kind == SyncActionKind.Transfer && action.Direction == SyncActionDirection.ToRemote)
             {
                 SyncItem item = action.Item;
 
@@ -1680,7 +1680,7 @@ namespace Telratro.Business
                                  Name = "<root>",
                                  Size = 4096,
                                  ModificationDateUtc = DateTime.UtcNow,
-                                 State = ItemState.Current
+                                 State = ItemState.Synchronized
                              };
                 db.Items.Add(result);
             }
@@ -1899,12 +1899,12 @@ namespace Telratro.Business
                             }
                         }
 
-                        // A directory in Warning state that is seen again without a rename goes
-                        // back to Current.
-                        if (serverScanItem.Item.IsDirectory && dbItem.State == ItemState.Warning && !renaming)
+                        // A directory in Error state that is seen again without a rename goes
+                        // back to Synchronized.
+                        if (serverScanItem.Item.IsDirectory && dbItem.State == ItemState.Error && !renaming)
                         {
                             // Resolved error on a folder - remove the error state
-                            dbItem.State = ItemState.Current;
+                            dbItem.State = ItemState.Synchronized;
                             db.Items.Update(dbItem);
                             _shellRequestManager.SetUpToDate(dbItem);
                         }
@@ -2364,7 +2364,7 @@ namespace Telratro.Business
 
                 StorageInfo info = _storageInfo;
                 // Actions are skipped while the quota is exceeded, except those marked
-                // AllowedWhenQuotaExceeded. Setting the state to Warning makes the persistence
+                // AllowedWhenQuotaExceeded. Setting the state to Error makes the persistence
                 // step below record the failure state only.
                 if (info.IsQuotaExceeded && !action.AllowedWhenQuotaExceeded)
                 {
@@ -2373,7 +2373,7 @@ namespace Telratro.Business
                         new StorageQuotaExceededException(), UnsyncedCause.QuotaExceeded,
                         StringTemplate.Format(LocalizedStrings.NotTransfered_QuotaExceededTextFormat,
                             new {item.Name}));
-                    item.State = ItemState.Warning;
+                    item.State = ItemState.Error;
                     _shellRequestManager.SetError(item);
                     return true;
                 }
@@ -2387,7 +2387,7 @@ namespace Telratro.Business
                     LogUnsyncedItem(action, new NotEnoughSpaceException(), UnsyncedCause.NotEnoughSpace,
                         StringTemplate.Format(LocalizedStrings.NotTransfered_NotEnoughSpaceTextFormat,
                             new {item.Name}));
-                    item.State = ItemState.Warning;
+                    item.State = ItemState.Error;
                     _shellRequestManager.SetError(item);
                     return true;
                 }
@@ -2420,7 +2420,7 @@ namespace Telratro.Business
             catch (DiskFullException e)
             {
                 _log.WarnFormat("Action '{0}' has failed because there isn't enough space on disk: {1}", action, e);
-                item.State = ItemState.Warning;
+                item.State = ItemState.Error;
                 _shellRequestManager.SetError(item);
                 string text = StringTemplate.Format(LocalizedStrings.TransferFailedFormat, action)
                               + Environment.NewLine + LocalizedStrings.DiskFullErrorText;
@@ -2430,7 +2430,7 @@ namespace Telratro.Business
             catch (TransferCancelledException e)
             {
                 _log.Warn($"Action '{action}' has been cancelled", e);
-                item.State = ItemState.Warning;
+                item.State = ItemState.Error;
                 _shellRequestManager.SetError(item);
                 string text = StringTemplate.Format(LocalizedStrings.TransferCancelledFormat, action);
                 LogUnsyncedItem(action, e, UnsyncedCause.Interrupted, text);
@@ -2439,7 +2439,7 @@ namespace Telratro.Business
             catch (DeviceDissociatedException e)
             {
                 _log.ErrorFormat("Action '{0}' has failed because the device has been dissociated: {1}", action, e);
-                item.State = ItemState.Warning;
+                item.State = ItemState.Error;
                 _shellRequestManager.SetError(item);
                 string text = StringTemplate.Format(LocalizedStrings.TransferFailedFormat, action) +
                                 Environment.NewLine + StringTemplate.Format(LocalizedStrings.DeviceDissociatedTextFormat, new { SoftwareInfo.ProductName });
@@ -2449,7 +2449,7 @@ namespace Telratro.Business
             catch (AuthenticationException e)
             {
                 _log.ErrorFormat("Action '{0}' has failed because the client has been disconnected: {1}", action, e);
-                item.State = ItemState.Warning;
+                item.State = ItemState.Error;
                 _shellRequestManager.SetError(item);
                 string text = StringTemplate.Format(LocalizedStrings.TransferFailedFormat, action);
                 LogUnsyncedItem(action, e, UnsyncedCause.UnrecoverableError, text);
@@ -2459,7 +2459,7 @@ namespace Telratro.Business
             {
                 RefreshStorageInfo(null, true);
                 _log.WarnFormat("Action '{0}' has failed because the storage quota has been exceeded: {1}", action, e);
-                item.State = ItemState.Warning;
+                item.State = ItemState.Error;
                 _shellRequestManager.SetError(item);
                 string text = StringTemplate.Format(LocalizedStrings.TransferFailedFormat, action) +
                       Environment.NewLine + LocalizedStrings.UnsyncedCause_QuotaExceeded;
@@ -2470,7 +2470,7 @@ namespace Telratro.Business
             {
                 RefreshStorageInfo(null, true);
                 _log.WarnFormat("Action '{0}' has failed because the remaining space is insufficient: {1}", action, e);
-                item.State = ItemState.Warning;
+                item.State = ItemState.Error;
                 _shellRequestManager.SetError(item);
                 string text = StringTemplate.Format(LocalizedStrings.TransferFailedFormat, action) +
                               Environment.NewLine + LocalizedStrings.UnsyncedCause_NotEnoughSpace;
@@ -2479,7 +2479,7 @@ namespace Telratro.Business
             catch (PaymentDefaultException e)
             {
                 _log.WarnFormat("Action '{0}' has failed because a payment is required: {1}", action, e);
-                item.State = ItemState.Warning;
+                item.State = ItemState.Error;
                 _shellRequestManager.SetError(item);
                 string text = StringTemplate.Format(LocalizedStrings.TransferFailedFormat, action) +
                       Environment.NewLine + LocalizedStrings.AccountSuspendedPaymentRequiredText;
@@ -2488,7 +2488,7 @@ namespace Telratro.Business
             catch (InvalidNameException e)
             {
                 _log.WarnFormat("Action '{0}' has failed because the name contains invalid characters", action);
-                item.State = ItemState.Warning;
+                item.State = ItemState.Error;
                 _shellRequestManager.SetError(item);
                 string text = StringTemplate.Format(LocalizedStrings.TransferFailedFormat, action) +
                               Environment.NewLine + StringTemplate.Format(LocalizedStrings.UnsyncedCause_InvalidPathChars, new { item.Name });
@@ -2509,19 +2509,19 @@ namespace Telratro.Business
             catch (Exception e)
             {
                 _log.Error(string.Format("Error performing action '{0}'", action), e);
-                item.State = ItemState.Warning;
+                item.State = ItemState.Error;
                 _shellRequestManager.SetError(item);
                 string text = StringTemplate.Format(LocalizedStrings.TransferFailedFormat, action) +
                       Environment.NewLine + LocalizedStrings.UnknownErrorText;
                 LogUnsyncedItem(action, e, UnsyncedCause.UnrecoverableError, text);
             }
 
-            // Only items with an id are persisted. State Warning records just the failure state.
+            // Only items with an id are persisted. State Error records just the failure state.
             // For the other states the pair (new item, removed) decides: (false, true) deletes,
             // (true, true) writes nothing, (true, false) adds, and (false, false) updates.
             if (item.Id > 0)
             {
-                if (item.State != ItemState.Warning)
+                if (item.State != ItemState.Error)
                 {
                     if (!isNewItem && itemRemoved)
                     {

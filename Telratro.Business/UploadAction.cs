@@ -100,7 +100,7 @@ namespace Telratro.Business
                     var db = DbFactory.GetSyncDatabase();
 
                     // update item state according to DB content
-                    if (Item.State == ItemState.New)
+                    if (Item.State == ItemState.None)
                     {
                         var persisted = db.Items.GetByPath(Item.RelativePath);
                         if (persisted != null)
@@ -175,14 +175,14 @@ namespace Telratro.Business
                             db.Items.Delete(previousId);
 
                             // item will be re-inserted and get its previous state
-                            Item.State = ItemState.New;
+                            Item.State = ItemState.None;
                         }
                     }
                 }
 
                 progress.Report(1); // item uploaded
 
-                return ItemState.Committed;
+                return ItemState.Synchronized;
             }
             catch (System.IO.FileNotFoundException)
             {
@@ -204,7 +204,7 @@ namespace Telratro.Business
                 Item.Name = Path.GetFileName(_relativePathWithFormCName);
                 // update relevant sync items
                 QueueManager.UpdateActionsForDirectoryRenamed(oldRelativePath, _relativePathWithFormCName,
-                    a => a.Direction == SyncActionDirection.Up && a.Kind.In(SyncActionKind.Insert, SyncActionKind.Update));
+                    a => a.Direction == SyncActionDirection.ToRemote && a.Kind == SyncActionKind.Transfer);
 
                 // need to have updated info
                 return FileSystem.GetExistingFileOrDirectory(path);
@@ -315,7 +315,7 @@ namespace Telratro.Business
                                          Name = parentName,
                                          IsDirectory = true,
                                          ModificationDateUtc = DateTime.UtcNow,
-                                         State = ItemState.Committed,
+                                         State = ItemState.Synchronized,
                                      };
                         SyncClient.CreateFolder(parent);
 
@@ -327,7 +327,7 @@ namespace Telratro.Business
 
                         // update somehow
                         parent.RelativePath = parentDirectoryPath;
-                        parent.State = ItemState.Committed;
+                        parent.State = ItemState.Synchronized;
 
                         var persisted = syncDb.Items.GetById(parent.Id);
                         if (persisted == null)
@@ -390,12 +390,12 @@ namespace Telratro.Business
 
         public override SyncActionKind Kind
         {
-            get { return SyncActionKind.Insert; }
+            get { return SyncActionKind.Transfer; }
         }
 
         public override SyncActionDirection Direction
         {
-            get { return SyncActionDirection.Up; }
+            get { return SyncActionDirection.ToRemote; }
         }
 
         public override long SpaceRequired

@@ -19,7 +19,7 @@ namespace Telratro.ViewModel
         public FileImportProgressViewModel(FileImportProgressEventArgs e)
         {
             this._importId = e.ImportId;
-            // The subscription is removed only when the Ended state arrives.
+            // The subscription is removed only when the Complete state arrives.
             Messenger.Default.Subscribe<FileImportProgressEventArgs>(this.HandleProgressNotification);
         }
 
@@ -42,9 +42,9 @@ namespace Telratro.ViewModel
             if (e.ImportId != this._importId)
                 return;
 
-            // Cancelling is cooperative: each later notification is answered with Abort. Ended is
+            // Cancelling is cooperative: each later notification is answered with Abort. Complete is
             // still handled so the dialog closes and reports.
-            if (this._cancelling && e.State != FileImportProgressState.Ended)
+            if (this._cancelling && e.State != FileImportProgressState.Complete)
             {
                 e.Abort = true;
                 return;
@@ -68,7 +68,7 @@ namespace Telratro.ViewModel
                     }
                     break;
 
-                case FileImportProgressState.Ended:
+                case FileImportProgressState.Complete:
                     // Unsubscribes before closing so no further notifications reach the closed
                     // dialog.
                     Messenger.Default.Unsubscribe<FileImportProgressEventArgs>(this.HandleProgressNotification);

@@ -35,18 +35,18 @@ namespace Telratro.ViewModel
                 // text null.
                 switch (_entry.ActionKind)
                 {
-                    case SyncActionKind.Added:
+                    case SyncActionKind.Transfer:
                         str = _entry.IsNew
                             ? LocalizedStrings.SyncOperationType_Added
                             : LocalizedStrings.SyncOperationType_Modified;
                         break;
-                    case SyncActionKind.Removed:
+                    case SyncActionKind.Delete:
                         str = LocalizedStrings.SyncOperationType_Deleted;
                         break;
-                    case SyncActionKind.Renamed:
+                    case SyncActionKind.Rename:
                         str = LocalizedStrings.SyncOperationType_Renamed;
                         break;
-                    case SyncActionKind.Moved:
+                    case SyncActionKind.Move:
                         str = LocalizedStrings.SyncOperationType_Moved;
                         break;
                 }
@@ -57,11 +57,11 @@ namespace Telratro.ViewModel
                 {
                     switch (_entry.Direction)
                     {
-                        case SyncActionDirection.Local:
+                        case SyncActionDirection.ToLocal:
                             str += " ";
                             str += LocalizedStrings.SyncOperationOrigin_Local;
                             break;
-                        case SyncActionDirection.Remote:
+                        case SyncActionDirection.ToRemote:
                             str += " ";
                             str += LocalizedStrings.SyncOperationOrigin_Remote;
                             break;

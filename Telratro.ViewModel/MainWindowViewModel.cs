@@ -469,9 +469,9 @@ namespace Telratro.ViewModel
 
                 switch (progress.Status)
                 {
-                    // Finished drops both the transfer and the stored progress, so the next
+                    // Idle drops both the transfer and the stored progress, so the next
                     // UpdateTray falls back to the idle states.
-                    case Core.Messages.SyncStatus.Finished:
+                    case Core.Messages.SyncStatus.Idle:
                         {
                             // The handler hooked above is taken off before the transfer is dropped.
                             if (_transferProgress != null)
@@ -613,12 +613,12 @@ namespace Telratro.ViewModel
                 // status text.
                 switch (e.Cause)
                 {
-                    case LogoutCause.Other:
+                    case LogoutCause.DeviceDissociated:
                         message = LocalizedStrings.DeviceDissociatedTextFormat.Format(new { SoftwareInfo.ProductName });
                         isError = true;
                         break;
 
-                    case LogoutCause.Payment:
+                    case LogoutCause.PaymentDefault:
                         // The payment dialog is modal and shows before the login screen is shown
                         // or restored.
                         ShowPaymentDefaultMessage();
@@ -708,7 +708,7 @@ namespace Telratro.ViewModel
 
         private void FileImportProgress(object sender, Core.Messages.FileImportProgressEventArgs e)
         {
-            if (e.State == Core.Messages.FileImportProgressState.Active)
+            if (e.State == Core.Messages.FileImportProgressState.Scanning)
             {
                 var vm = new FileImportProgressViewModel(e);
                 DialogService.Show(vm);

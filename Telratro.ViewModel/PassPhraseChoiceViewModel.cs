@@ -147,10 +147,10 @@ namespace Telratro.ViewModel
             get
             {
                 if (UseAutoKey)
-                    return SecurityType.AutoKey;
+                    return SecurityType.Auto;
 
                 if (UseManualKey)
-                    return SecurityType.CustomKey;
+                    return SecurityType.Manual;
 
                 return SecurityType.None;
             }
@@ -158,8 +158,8 @@ namespace Telratro.ViewModel
             {
                 // Setting None clears both flags. Each assignment triggers its own validation
                 // pass.
-                UseAutoKey = value == SecurityType.AutoKey;
-                UseManualKey = value == SecurityType.CustomKey;
+                UseAutoKey = value == SecurityType.Auto;
+                UseManualKey = value == SecurityType.Manual;
             }
         }
 
@@ -263,18 +263,18 @@ namespace Telratro.ViewModel
                     if (numLetters == 0 || numDigits + numAccentedChars == 0)
                     {
                         // Policy #3 - Must contain a mix of characters from both groups (letters and digits)
-                        strength = PasswordStrength.Weak;
+                        strength = PasswordStrength.Low;
                         errors.Add(LocalizedStrings.ManualKeyPolicyCategories);
                     }
                     else if (password.Length < 10)
                     {
                         // Policy #2 - Minimum length is 10 chars
-                        strength = PasswordStrength.Weak;
+                        strength = PasswordStrength.Low;
                         errors.Add(LocalizedStrings.ManualKeyPolicyLength);
                     }
                     else if (password.Length < 12 || numUpCaseChars == 0 || numLowCaseChars == 0)
                     {
-                        strength = PasswordStrength.Average;
+                        strength = PasswordStrength.Medium;
                     }
                     else
                     {
@@ -284,7 +284,7 @@ namespace Telratro.ViewModel
 
                 error = string.Join(Environment.NewLine, errors);
                 // Average or better is accepted. Weak and the default strength are rejected.
-                return strength >= PasswordStrength.Average;
+                return strength >= PasswordStrength.Medium;
             }
         }
 

@@ -449,7 +449,7 @@ public bool CanShowEncryptionKey
 			return false;
 		}
 
-		if (SyncService.AccountInfo?.SecurityType != SecurityType.E2E)
+		if (SyncService.AccountInfo?.SecurityType != SecurityType.Manual)
 		{
 			return false;
 		}

@@ -56,7 +56,7 @@ namespace Telratro.ViewModel
 
         public string Details
         {
-            get { return _item.Cause == UnsyncedCause.Unknown ? LocalizedStrings.UnknownErrorText : LocalizationHelper.GetString("UnsyncedCause_" + _item.Cause); }
+            get { return _item.Cause == UnsyncedCause.None ? LocalizedStrings.UnknownErrorText : LocalizationHelper.GetString("UnsyncedCause_" + _item.Cause); }
         }
 
         public bool IsRead { get { return _item.IsRead; } }

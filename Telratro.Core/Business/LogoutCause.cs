@@ -1,7 +1,7 @@
 namespace Telratro.Core.Business
 {
 	/// <summary>
-	/// Why the session ended. The UI's names for a cause share its value.
+	/// Why the session ended.
 	/// </summary>
 	public enum LogoutCause
 	{
@@ -11,7 +11,6 @@ namespace Telratro.Core.Business
 		/// The device was dissociated from the account on the server.
 		/// </summary>
 		DeviceDissociated = 1,
-		Other = DeviceDissociated,
 
 		/// <summary>
 		/// The user unlinked this device.
@@ -20,7 +19,6 @@ namespace Telratro.Core.Business
 
 		PasswordChanged = 3,
 
-		PaymentDefault = 4,
-		Payment = PaymentDefault
+		PaymentDefault = 4
 	}
 }

@@ -2,8 +2,7 @@ namespace Telratro.Core.Business
 {
 	/// <summary>
 	/// What a sync action does. Uploads and downloads are both transfers (the queue merges them by
-	/// that kind, and the direction tells them apart), so the names of one kind share its value
-	/// (ToString may give any of them).
+	/// that kind, and the direction tells them apart).
 	/// </summary>
 	public enum SyncActionKind
 	{
@@ -13,20 +12,11 @@ namespace Telratro.Core.Business
 		/// A file or folder is copied to the other side, added there or replacing the older one.
 		/// </summary>
 		Transfer = 1,
-		Insert = Transfer,
-		Update = Transfer,
-		UploadFile = Transfer,
-		Download = Transfer,
-		Added = Transfer,
 
 		Delete = 2,
-		DeleteLocal = Delete,
-		Removed = Delete,
 
 		Rename = 3,
-		Renamed = Rename,
 
-		Move = 4,
-		Moved = Move
+		Move = 4
 	}
 }

@@ -7,11 +7,6 @@ namespace Telratro.Core.Messages
     {
         Scanning,
         Copying,
-        Complete,
-
-        // The UI's names: an import is Active from its first message (Scanning) and Ended with
-        // its last one (Complete).
-        Active = Scanning,
-        Ended = Complete
+        Complete
     }
 }

@@ -41,7 +41,7 @@ namespace Telratro.Tests
         public readonly ConcurrentQueue<object> Messages = new ConcurrentQueue<object>();
         public string Device;
         private readonly string _previousConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-        private SyncStatus _status = SyncStatus.Stopped;
+        private SyncStatus _status = SyncStatus.Suspended;
         private DateTime _lastActivity = DateTime.UtcNow;
 
         public AppHarness(JObject account = null)

@@ -26,7 +26,7 @@ namespace Telratro.Tests
             server.RequestReceived += (s, e) =>
             {
                 received = e.Request;
-                e.Response = new AvailableMenuItemsResponse(AvailableMenuItems.CreateAccessLink | AvailableMenuItems.AddToTelratro);
+                e.Response = new AvailableMenuItemsResponse(AvailableMenuItems.ShowShareLinkButton | AvailableMenuItems.ShowAddItemsButton);
                 e.Handled = true;
             };
             server.ListenerStopped += (s, e) => stopped = true;
@@ -35,7 +35,6 @@ namespace Telratro.Tests
             {
                 Assert.True(IpcClient.Instance.TrySendRequest(new AvailableMenuItemsRequest(new[] { "/x/a.txt" }), out AvailableMenuItemsResponse response));
                 Assert.Equal(new[] { "/x/a.txt" }, Assert.IsType<AvailableMenuItemsRequest>(received).Files);
-                // The app's flag names and the shell's are the same values.
                 Assert.Equal(AvailableMenuItems.ShowShareLinkButton | AvailableMenuItems.ShowAddItemsButton, response.AvailableMenuItems);
                 Assert.False(response.AvailableMenuItems.HasFlag(AvailableMenuItems.ShowShareByEmailButton));
             }

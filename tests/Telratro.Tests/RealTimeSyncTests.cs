@@ -53,7 +53,7 @@ namespace Telratro.Tests
             Assert.Contains("folder2/renamed.txt", _app.ServerPaths());
             Assert.DoesNotContain("seed.txt", _app.ServerPaths());
             var history = _app.SyncService.SearchOperationHistory(null, null).ToList();
-            Assert.Contains(history, h => h.Name == "seed.txt" && h.ActionKind == SyncActionKind.Delete && h.Direction == SyncActionDirection.Upload);
+            Assert.Contains(history, h => h.Name == "seed.txt" && h.ActionKind == SyncActionKind.Delete && h.Direction == SyncActionDirection.ToRemote);
             Assert.Contains(history, h => h.Name == "renamed.txt" && h.OldName == "new.txt" && h.ActionKind == SyncActionKind.Rename);
             Assert.Equal(history.Count, _app.SyncService.CountOperationHistory(null));
         }
@@ -134,7 +134,7 @@ namespace Telratro.Tests
             _app.Write("while-suspended.txt", "later");
             Thread.Sleep(3000);
             Assert.DoesNotContain("while-suspended.txt", _app.ServerPaths());
-            Assert.Equal(SyncStatus.Stopped, _app.Messages.OfType<SyncStatus>().Last());
+            Assert.Equal(SyncStatus.Suspended, _app.Messages.OfType<SyncStatus>().Last());
 
             _app.SyncService.ForceFullNextSync();
             _app.SyncService.ResumeSync();

@@ -121,7 +121,7 @@ namespace Telratro.Tests
             var history = _factory.GetSyncDatabase().OperationHistory;
             for (int i = 0; i < 5; i++)
             {
-                history.Add(new HistoryEntry { Name = "file" + i + ".txt", DirectoryName = i % 2 == 0 ? "Docs" : "Photos", ActionKind = SyncActionKind.Transfer, Direction = SyncActionDirection.Up, IsNew = i == 0, DateUtc = new DateTime(2024, 1, 1).AddDays(i) });
+                history.Add(new HistoryEntry { Name = "file" + i + ".txt", DirectoryName = i % 2 == 0 ? "Docs" : "Photos", ActionKind = SyncActionKind.Transfer, Direction = SyncActionDirection.ToRemote, IsNew = i == 0, DateUtc = new DateTime(2024, 1, 1).AddDays(i) });
             }
             history.Add(new HistoryEntry { Name = "new.txt", DirectoryName = "Docs", OldName = "old.txt", OldDirectoryName = "Docs", ActionKind = SyncActionKind.Rename, DateUtc = new DateTime(2023, 1, 1) });
 
@@ -133,7 +133,7 @@ namespace Telratro.Tests
             var page = history.Search("docs", "DateUtc desc", 1, 2).ToList();
             Assert.Equal(new[] { "file2.txt", "file0.txt" }, page.Select(e => e.Name));
             Assert.True(page[1].IsNew);
-            Assert.Equal(SyncActionDirection.Up, page[1].Direction);
+            Assert.Equal(SyncActionDirection.ToRemote, page[1].Direction);
 
             var renamed = history.Search(null, "ActionKind desc, IsNew desc", 0, 1).Single();
             Assert.Equal("old.txt", renamed.OldName);
@@ -146,7 +146,7 @@ namespace Telratro.Tests
         public void UnsyncedItemsAreRecordedReplacedAndMarkedRead()
         {
             var unsynced = _factory.GetSyncDatabase().UnsyncedItems;
-            unsynced.Add(new UnsyncedItem { RelativePath = "big.iso", ActionKind = SyncActionKind.Transfer, Direction = SyncActionDirection.Up, Cause = UnsyncedCause.FileTooLarge, DateUtc = DateTime.UtcNow });
+            unsynced.Add(new UnsyncedItem { RelativePath = "big.iso", ActionKind = SyncActionKind.Transfer, Direction = SyncActionDirection.ToRemote, Cause = UnsyncedCause.FileTooLarge, DateUtc = DateTime.UtcNow });
             unsynced.Add(new UnsyncedItem { RelativePath = "dir/x.txt", IsError = true, ErrorText = "denied", Cause = UnsyncedCause.UnrecoverableError, DateUtc = DateTime.UtcNow });
             Assert.Equal(2, unsynced.UnreadCount);
 
