@@ -140,18 +140,18 @@ namespace Telratro.Business
 
                                 // Captured before RenameForConflict. The queued and new items may
                                 // share state that the call changes.
-                                var oldpath = queuedAction.Item.RelativePath; // copy because new method will update the properties
-                                var previous_path = queuedAction.Item.ToString();
+                                var oldPath = queuedAction.Item.RelativePath; // copy because new method will update the properties
+                                var previousPath = queuedAction.Item.ToString();
                                 // The queued upload takes the conflict name; the rename keeps the
                                 // incoming item's id and moves the local file to that name.
                                 queuedAction.RenameForConflict();
-                                var renameaction = new RenameOrMoveLocalAction(action.Item.Clone(), oldpath) { Cause = "Conflict" };
-                                renameaction.UpdateNameAndParent(queuedAction.Item.Name, queuedAction.Item.RelativePath, queuedAction.Item.ParentId);
-                                _log.DebugFormat("Conflict detected; local file {0} will be renamed to {1}", previous_path, queuedAction.Item);
+                                var renameAction = new RenameOrMoveLocalAction(action.Item.Clone(), oldPath) { Cause = "Conflict" };
+                                renameAction.UpdateNameAndParent(queuedAction.Item.Name, queuedAction.Item.RelativePath, queuedAction.Item.ParentId);
+                                _log.DebugFormat("Conflict detected; local file {0} will be renamed to {1}", previousPath, queuedAction.Item);
                                 // The rename goes before the queued step, so the local file is
                                 // moved aside before that step runs. The conflicting incoming step
                                 // goes to the end.
-                                _actions.AddBefore(prev, renameaction);
+                                _actions.AddBefore(prev, renameAction);
                                 // the queued action is kept, because if remote can't manage the file right away,
                                 // it needs it on local side
                                 _actions.AddLast(action);
@@ -167,17 +167,17 @@ namespace Telratro.Business
 
                                 if (!action.Item.IsDirectory)
                                 {
-                                    var oldpath = queuedAction.Item.RelativePath;
-                                    var previous_path = queuedAction.Item.ToString();
+                                    var oldPath = queuedAction.Item.RelativePath;
+                                    var previousPath = queuedAction.Item.ToString();
                                     action.RenameForConflict();
                                     // Built from the queued item, so the rename keeps its id, and
                                     // given the conflict name, so the local file is moved there
                                     // before it is uploaded.
-                                    var renameaction = new RenameOrMoveLocalAction(queuedAction.Item.Clone(), oldpath) { Cause = "Conflict" };
-                                    renameaction.UpdateNameAndParent(action.Item.Name, action.Item.RelativePath, action.Item.ParentId);
-                                    _log.DebugFormat("Conflict detected; local file {0} will be renamed to {1}", previous_path, action.Item);
+                                    var renameAction = new RenameOrMoveLocalAction(queuedAction.Item.Clone(), oldPath) { Cause = "Conflict" };
+                                    renameAction.UpdateNameAndParent(action.Item.Name, action.Item.RelativePath, action.Item.ParentId);
+                                    _log.DebugFormat("Conflict detected; local file {0} will be renamed to {1}", previousPath, action.Item);
 
-                                    _actions.AddBefore(prev, renameaction); // first, rename it
+                                    _actions.AddBefore(prev, renameAction); // first, rename it
                                     // Both steps go in front of the queued one, in the order
                                     // rename then transfer. The queued step stays in place
                                     // afterwards.
