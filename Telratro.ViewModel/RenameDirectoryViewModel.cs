@@ -209,18 +209,14 @@ namespace Telratro.ViewModel
                 var newpath = member.SyncPath;
                 // If a member was found, this user takes over that member's old path, and the
                 // member is moved to the new destination and disabled.
-                SettingsProvider.UpdatePathOfConnectedMembersInfo(Settings.UserId, newpath);
-                Settings.SyncFolder = newpath;
-                SettingsProvider.SaveSettings();
+                SetSyncFolder(newpath);
                 SettingsProvider.UpdatePathOfConnectedMembersInfo(member.UserId, destination);
                 SettingsProvider.DisableDirectoryOfConnectedMembersInfo(member.UserId);
             }
             else
             {
                 // As after browsing: the member info and the settings follow the moved folder.
-                SettingsProvider.UpdatePathOfConnectedMembersInfo(Settings.UserId, destination);
-                Settings.SyncFolder = destination;
-                SettingsProvider.SaveSettings();
+                SetSyncFolder(destination);
             }
             Synchronize();
         }
@@ -250,13 +246,17 @@ namespace Telratro.ViewModel
                 {
                     Directory.CreateDirectory(directory);
                 }
-                // The member info is updated before Settings.SyncFolder and then saved, keeping
-                // both records pointing at the new folder.
-                SettingsProvider.UpdatePathOfConnectedMembersInfo(Settings.UserId, directory);
-                Settings.SyncFolder = directory;
-                SettingsProvider.SaveSettings();
+                SetSyncFolder(directory);
                 Synchronize();
             }
+        }
+        private void SetSyncFolder(string path)
+        {
+            // The member info is updated before Settings.SyncFolder and then saved, keeping
+            // both records pointing at the new folder.
+            SettingsProvider.UpdatePathOfConnectedMembersInfo(Settings.UserId, path);
+            Settings.SyncFolder = path;
+            SettingsProvider.SaveSettings();
         }
         private void Synchronize()
         {
